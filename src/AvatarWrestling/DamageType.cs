@@ -1,0 +1,12 @@
+namespace AvatarWrestling
+{
+    public enum DamageType
+    {
+        None = -1,
+        Punch,
+        Kick,
+        Throw,
+        Drop,
+        MAX
+    }
+}

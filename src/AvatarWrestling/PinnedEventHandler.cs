@@ -1,0 +1,6 @@
+using Microsoft.Xna.Framework;
+
+namespace AvatarWrestling
+{
+    public delegate void PinnedEventHandler(Avatar in_av);
+}

@@ -1,0 +1,31 @@
+using System;
+using Microsoft.Xna.Framework;
+
+namespace AvatarWrestling
+{
+#if WINDOWS || XBOX
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        static void Main(string[] args)
+        {
+            try
+            {
+                using (Game1 game = new Game1())
+                {
+                    game.Run();
+                }
+            }
+            catch (Exception ex)
+            {
+                using (ExceptionGame eGame = new ExceptionGame(ex))
+                {
+                    eGame.Run();
+                }
+            }
+        }
+    }
+#endif
+}

@@ -1,0 +1,23 @@
+using System;
+namespace AvatarWrestling
+{
+	public class StateDefinitions
+	{
+		public Type elbowDrop		= typeof(ElbowDrop);
+		public Type legDrop			= typeof(LegDrop);
+		public Type grab			= typeof(Grab);
+		public Type punch			= typeof(Punch);
+		public Type kick			= typeof(Kick);
+		public Type dropKick		= typeof(DropKick);
+		public Type stomp			= typeof(Stomp);
+		public Type bodyToss		= typeof(BodyToss);
+		public Type pickUp			= typeof(Pickup);
+		public Type regularThrow	= typeof(Throw_AtomicKnee);
+		public Type regularThrow1	= typeof(Throw_BodySlam);
+		public Type regularThrow2	= typeof(Throw_Suplex);
+		public Type regularThrow3	= typeof(Throw_PileDriver);
+		public Type irishWhip		= typeof(Throw_IrishWhip);
+		public Type runPunch		= typeof(Clothesline);
+		public Type runKick			= typeof(RunningDropKick);
+	}
+}
