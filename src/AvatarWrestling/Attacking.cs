@@ -197,7 +197,7 @@ namespace AvatarWrestling
                 return;
 
             Pain painz;
-            if ((int)Avatar2.AnimationType >= (int)AnimationType.Knockdown2)
+            if ((int)Avatar2.AnimationType >= (int)AnimationType.CANNOT_BE_HIT)
             {
                 painz = new Fall(Avatar2).DoBounce();
                 Avatar2.knockDownTime--;
@@ -306,7 +306,7 @@ namespace AvatarWrestling
 
             fromTurnBuckle = this.Avatar.position.Y >= TurnBuckle.HEIGHT;
 
-            SetAnimation(fromTurnBuckle ? AnimationType.Attack_LegDrop1 : AnimationType.Attack_LegDrop2);
+            SetAnimation(fromTurnBuckle ? AnimationType.Attack_Turnbuckle_LegDrop : AnimationType.Attack_LegDrop);
             hitType = HitType.TurnBuckleDrop;
             this.Avatar.outOfRing = other.outOfRing;
             Vector3 dist = other.position - this.Avatar.position;
@@ -328,7 +328,7 @@ namespace AvatarWrestling
                 return;
 
             Pain painz;
-            if ((int)Avatar2.AnimationType >= (int)AnimationType.Knockdown2)
+            if ((int)Avatar2.AnimationType >= (int)AnimationType.CANNOT_BE_HIT)
             {
                 painz = new Fall(Avatar2).DoBounce();
                 Avatar2.knockDownTime--;

@@ -37,6 +37,8 @@ namespace AvatarWrestling
         public static Matrix screenScaleMatrix;
         public static Rectangle screenRect = new Rectangle(0, 0, 1280, 720);
 
+        public static int RING_SIZE = Mockup.OUT_RINGSIZE_COL;
+
         public static int ROPE_HEIGHT = 90;
 
         public static int BLINK_TIME = 240;

@@ -18,6 +18,26 @@ namespace AvatarWrestling
         KnockDown
     }
 
+    /// <summary>
+    /// Pad directions, as Input indices and Popup_Prompt button indices.
+    /// </summary>
+    public enum Direction
+    {
+        Back = Input.UP,
+        Forward = Input.DOWN,
+        Left = Input.LEFT,
+        Right = Input.RIGHT
+    }
+
+    /// <summary>
+    /// Indices into Mockup.ropes of the ropes on the ring's left (x &lt; 0) and right sides.
+    /// </summary>
+    public enum Position
+    {
+        Left = 0,
+        Right = 2
+    }
+
     public enum FontAlignment
     {
         Left,

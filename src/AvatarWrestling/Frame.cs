@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
-using GameStructHelpers;
 // format: [framenum, damagetype, hitarea, cachearea, animstate offset]
 
 namespace AvatarWrestling

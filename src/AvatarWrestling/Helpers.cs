@@ -45,7 +45,7 @@ namespace AvatarWrestling
             return in_type != HitType.Stomp;
         }
 
-        public static bool IsStomp(HitType in_type)
+        public static bool IsStomp(this HitType in_type)
         {
             return in_type == HitType.Stomp || in_type == HitType.TurnBuckleDrop;
         }

@@ -104,9 +104,9 @@ namespace AvatarWrestling
 					av.model.xboxModel.Update(av);
 					if(startPositions[i].X > 0)
 					{
-						avatars[i].SetDirection(-1);
+						av.SetDirection(-1);
 					}
-					avatars[i].PostProcess();
+					av.PostProcess();
 
 				}
 			}
@@ -160,7 +160,7 @@ namespace AvatarWrestling
 				attr.health = (short)(Constants.NORMAL_HEALTH * setup.lifeScale);
 			}
 			players.Add(p);
-			if(setup.type == MatchType.Battle)
+			if(setup.type == MatchType.BattleRoyale)
 			{
 				in_team = avatars.Count;
 			}
@@ -320,7 +320,7 @@ namespace AvatarWrestling
 						if(avi.team == avj.team)
 							continue;
 
-						if(!avj.eliminated && !avi.eliminated && avj.AnimationType < AnimationType.Grab_Start && avi.AnimationType < AnimationType.Grab_Start)
+						if(!avj.eliminated && !avi.eliminated && avj.AnimationType < AnimationType.CANNOT_GRAPPLE && avi.AnimationType < AnimationType.CANNOT_GRAPPLE)
 						{
 							if(Vector3.Distance(avi.position, avj.position) < 50)
 							{
@@ -403,19 +403,19 @@ namespace AvatarWrestling
 					input.Update();
 					if(frameStepping)
 					{
-						if(input.NewPress(Bind.Confirm))
+						if(input.NewPress(Input.A))
 						{
 							doStep = true;
 						}
 					}
 					if(paused)
 					{
-						if(input.NewPress(Bind.Confirm))
+						if(input.NewPress(Input.A))
 						{
 							Exit();
 						}
 					}
-					if(input.NewPress(Bind.Start))
+					if(input.NewPress(Input.START))
 					{
 						paused = !paused;
 						return;

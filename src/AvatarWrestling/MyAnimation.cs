@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Storage;
-using StorageDevice = Microsoft.Xna.Framework.Storage.StorageDevice;
 using System.IO;
 
 
@@ -144,9 +142,9 @@ namespace AvatarWrestling
 
                 AnimationType type = (AnimationType)Enum.Parse(typeof(AnimationType), tok0[0]);
                 
-                if ((int)type >= (int)AnimationType.LightPunch) { damageInst = DamageType.Punch; }
-                if ((int)type >= (int)AnimationType.HighKick) { damageInst = DamageType.Kick; }
-                if ((int)type >= (int)AnimationType.CarryDrop) { damageInst = DamageType.Drop; }
+                if ((int)type >= (int)AnimationType.PUNCHES) { damageInst = DamageType.Punch; }
+                if ((int)type >= (int)AnimationType.KICKS) { damageInst = DamageType.Kick; }
+                if ((int)type >= (int)AnimationType.DROPS) { damageInst = DamageType.Drop; }
                 if ((int)type >= (int)AnimationType.Attack_CarryThrow) { damageInst = DamageType.Throw; }
 
                 tok0 = tok0[1].Split(new string[] { " = " }, StringSplitOptions.None);

@@ -101,7 +101,7 @@ namespace AvatarWrestling
 			for(int i = 0; i < avatars.Count; i++)
 			{
 				Avatar av = avatars[i];
-				if(av.AnimationType >= AnimationType.Idle_Walk)
+				if(av.AnimationType >= AnimationType.CANNOT_BE_HIT)
 					continue;
 				if(av == avi)
 					continue;

@@ -3,7 +3,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using AvatarWrestling;
-using AvatarCustomAnimation;
+using CustomAvatarAnimation;
 using Microsoft.Xna.Framework.Audio;
 
 namespace AvatarWrestling
@@ -27,7 +27,7 @@ namespace AvatarWrestling
 
             this.normal = this;
 
-            walkAnimType = (in_avatar.inPain || in_avatar.eliminated) ? AnimationType.Walk_Punish : AnimationType.Walk;
+            walkAnimType = (in_avatar.inPain || in_avatar.eliminated) ? AnimationType.MoveForwardHurt : AnimationType.MoveForward;
             SetAnimation(walkAnimType);
 
             if (in_avatar.outOfRing)
@@ -315,7 +315,7 @@ namespace AvatarWrestling
         }
         public override void PostProcess()
         {
-            walkAnimType = this.Avatar.inPain ? AnimationType.Walk_Punish : AnimationType.Walk;
+            walkAnimType = this.Avatar.inPain ? AnimationType.MoveForwardHurt : AnimationType.MoveForward;
 
             UpdatePosition();
 

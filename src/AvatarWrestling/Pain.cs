@@ -184,7 +184,7 @@ namespace AvatarWrestling
             {
                 if (Avatar2 != null && Avatar1 != Avatar2 && Avatar1.team != Avatar2.team && !Attacking.HitListContains(Avatar2))
                 {
-                    if (Avatar2.AnimationType < AnimationType.Grapple_Normal_Hook || hitType.IsStomp())
+                    if (Avatar2.AnimationType < AnimationType.CANNOT_BE_HIT || hitType.IsStomp())
                     {
                         if (!Avatar2.eliminated)
                         {

@@ -549,10 +549,10 @@ namespace AvatarWrestling
                 Rectangle overlap = Rectangle.Intersect(A.HitArea, B.CollisionRect);
                 bool collides = overlap != Rectangle.Empty;
 
-                // Targets at or after Defense_StunL in AnimationType order can only be stomped.
+                // Targets at or after CANNOT_BE_HIT in AnimationType order can only be stomped.
                 // They must be A's nearby down enemy, stompable and within 100 units, but their
                 // rectangles need not overlap.
-                if ((int)B.AnimationType >= (int)AnimationType.Defense_StunL && Helpers.IsStomp(hitType))
+                if ((int)B.AnimationType >= (int)AnimationType.CANNOT_BE_HIT && Helpers.IsStomp(hitType))
                 {
                     if (B == A.nearby.downEnemy && B.stompable && diff.Length() < 100)
                     {
@@ -565,11 +565,11 @@ namespace AvatarWrestling
                         }
                     }
                 }
-                // Targets before Defense_StunL are hit when A's hit area overlaps their collision
-                // rect. A throw only takes a target still before Comeback_FullTorqueRight and
+                // Targets before CANNOT_BE_HIT are hit when A's hit area overlaps their collision
+                // rect. A throw only takes a target still before CANNOT_GRAPPLE and
                 // draws no spark; other hits put the spark at the overlap's centre, midway between
                 // the two in Z.
-                if ((int)B.AnimationType < (int)AnimationType.Defense_StunL && Helpers.IsAttack(hitType))
+                if ((int)B.AnimationType < (int)AnimationType.CANNOT_BE_HIT && Helpers.IsAttack(hitType))
                 {
                     if (collides)
                     {
@@ -578,7 +578,7 @@ namespace AvatarWrestling
                         Attacking attack = A.state.attack;
                         if (attack != null && !attack.connected.Contains(B))
                         {
-                            if (attack.hitType != HitType.Throw || (int)B.AnimationType < (int)AnimationType.Comeback_FullTorqueRight)
+                            if (attack.hitType != HitType.Throw || (int)B.AnimationType < (int)AnimationType.CANNOT_GRAPPLE)
                             {
                                 if (!suppressSpark && attack.hitType != HitType.Throw)
                                 {

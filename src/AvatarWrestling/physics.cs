@@ -95,7 +95,7 @@ namespace AvatarWrestling
             }
             if (state == State.ClimbUp && Avatar.animation.ended)
                 state = State.Ready;
-            if (state == State.Ready && Avatar.Input[(int)InputEnum.Down])
+            if (state == State.Ready && Avatar.Input[Input.DOWN])
             {
                 SetAnimation(AnimationType.ClimbTurnbuckle_Down);
                 state = State.ClimbDown;
@@ -207,12 +207,12 @@ namespace AvatarWrestling
                 if (!getup)
                 {
                     Avatar.stompable = false;
-                    if (Avatar.Input[(int)InputEnum.Up])
+                    if (Avatar.Input[Input.UP])
                     {
                         rollDirection = -1;
                         SetAnimation(AnimationType.Roll);
                     }
-                    else if (Avatar.Input[(int)InputEnum.Down])
+                    else if (Avatar.Input[Input.DOWN])
                     {
                         rollDirection = 1;
                         SetAnimation(AnimationType.Roll);

@@ -193,27 +193,27 @@ namespace Menus
 
                 if (joined[i])
                 {
-                    if (input.NewPress(Input.Buttons.Y))
+                    if (input.NewPress(Input.Y))
                     {
                         RandomizeAvatar(i);
                         continue;
                     }
-                    else if (input.NewPress(Input.Buttons.B))
+                    else if (input.NewPress(Input.B))
                     {
                         RemovePlayer(i);
                         continue;
                     }
                     else
                     {
-                        if (!prevStart && input.NewPress(Input.Buttons.A))
+                        if (!prevStart && input.NewPress(Input.A))
                             start = true;
-                        if (prevStart && input[Input.Buttons.A])
+                        if (prevStart && input[Input.A])
                             start = true;
                     }
                 }
                 else
                 {
-                    if (input.NewPress(Input.Buttons.B))
+                    if (input.NewPress(Input.B))
                     {
                         Menu_Start s = new Menu_Start(game);
                         Game1.scene = s;
@@ -223,22 +223,22 @@ namespace Menus
                         for (int j = 0; j < joined.Length; j++) RemovePlayer(j);
                         break;
                     }
-                    if (input.NewPress(Input.Buttons.Start) || input.NewPress(Input.Buttons.A))
+                    if (input.NewPress(Input.START) || input.NewPress(Input.A))
                     {
                         AddPlayer(i);
                     }
                 }
 
-                if (input.NewPress(Input.Buttons.X))
+                if (input.NewPress(Input.X))
                 {
                     BuyIt((PlayerIndex)i, true);
                 }
 
-                if (input.NewPress(Input.Buttons.RightShoulder))
+                if (input.NewPress(Input.RB))
                 {
                     AddAI();
                 }
-                if (input.NewPress(Input.Buttons.LeftShoulder))
+                if (input.NewPress(Input.LB))
                 {
                     RemoveAI();
                 }

@@ -25,7 +25,7 @@ namespace Menus
                 inputDevices[i].Update(inputs[i]);
                 Input input = inputs[i];
 
-                if (input.NewPress(Input.Buttons.A))
+                if (input.NewPress(Input.A))
                 {
                     Game1.scene = prev;
                     return;

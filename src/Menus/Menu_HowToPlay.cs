@@ -24,12 +24,12 @@ namespace Menus {
                 inputDevices[j].Update(inputs[j]);
                 Input input = inputs[j];
 
-                if (input.NewPress(Input.Buttons.A))
+                if (input.NewPress(Input.A))
                 {
                     Game1.scene = startMenu;
                 }
 
-                if (input.NewPress(Input.Buttons.B))
+                if (input.NewPress(Input.B))
                 {
                     Game1.scene = startMenu;
                 }

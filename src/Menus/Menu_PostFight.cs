@@ -53,7 +53,7 @@ namespace Menus
                 inputDevices[i].Update();
                 inputDevices[i].Update(inputs[i]);
                 Input input = inputs[i];
-                if (input.NewPress((int)InputEnum.A))
+                if (input.NewPress(Input.A))
                 {
                     proceed = true;
                     pIdx = i;

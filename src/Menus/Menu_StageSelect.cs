@@ -42,36 +42,36 @@ namespace Menus
                 inputDevices[i].Update(inputs[i]);
                 Input input = inputs[i];
 
-                if (input.NewPress(Input.Buttons.B))
+                if (input.NewPress(Input.B))
                 {
                     Game1.scene = charSelect;
                     return;
                 }
 
-                if (input.NewPress(Input.Buttons.Up))   if (selectedIdx > 0) selectedIdx--;   
-                if (input.NewPress(Input.Buttons.Down)) if (selectedIdx < 2) selectedIdx++;   
+                if (input.NewPress(Input.UP))   if (selectedIdx > 0) selectedIdx--;   
+                if (input.NewPress(Input.DOWN)) if (selectedIdx < 2) selectedIdx++;   
 
                 if (selectedIdx == 0)
                 {
-                    if (input.NewPress(Input.Buttons.DPadLeft))  if (stageNum > 0) stageNum--;
-                    if (input.NewPress(Input.Buttons.DPadRight)) if (stageNum < srcRects.Length - 1) stageNum++;
+                    if (input.NewPress(Input.LEFT))  if (stageNum > 0) stageNum--;
+                    if (input.NewPress(Input.RIGHT)) if (stageNum < srcRects.Length - 1) stageNum++;
                 }
                 if (selectedIdx == 1)
                 {
-                    if (Game1.isTrial && (input.NewPress(Input.Buttons.DPadLeft) || input.NewPress(Input.Buttons.DPadRight)))
+                    if (Game1.isTrial && (input.NewPress(Input.LEFT) || input.NewPress(Input.RIGHT)))
                     {
                         BuyIt((PlayerIndex)i, true);
                     }
                     else
                     {
                         int incrAmt = 2;
-                        if (input.NewPress(Input.Buttons.DPadLeft))  if (timeLimit > incrAmt) timeLimit-=incrAmt;
-                        if (input.NewPress(Input.Buttons.DPadRight)) if (timeLimit < 20) timeLimit+=incrAmt;
+                        if (input.NewPress(Input.LEFT))  if (timeLimit > incrAmt) timeLimit-=incrAmt;
+                        if (input.NewPress(Input.RIGHT)) if (timeLimit < 20) timeLimit+=incrAmt;
                     }
                 }
                 if (selectedIdx == 2)
                 {
-                    if (Game1.isTrial && (input.NewPress(Input.Buttons.DPadLeft) || input.NewPress(Input.Buttons.DPadRight)))
+                    if (Game1.isTrial && (input.NewPress(Input.LEFT) || input.NewPress(Input.RIGHT)))
                     {
                         BuyIt((PlayerIndex)i, true);
                     }
@@ -80,12 +80,12 @@ namespace Menus
                         int incrAmt = 25;
                         int min = 25;
                         int max = 200;
-                        if (input.NewPress(Input.Buttons.DPadLeft))  if (lifeScale > min) lifeScale-=incrAmt;
-                        if (input.NewPress(Input.Buttons.DPadRight)) if (lifeScale < max) lifeScale+=incrAmt;
+                        if (input.NewPress(Input.LEFT))  if (lifeScale > min) lifeScale-=incrAmt;
+                        if (input.NewPress(Input.RIGHT)) if (lifeScale < max) lifeScale+=incrAmt;
                     }
                 }
 
-                if (input.NewPress(Input.Buttons.A))
+                if (input.NewPress(Input.A))
                 {
                     if (Game1.isTrial && stageNum != 0)
                     {
@@ -101,12 +101,12 @@ namespace Menus
                         return;
                     }
                 }
-                if (input.NewPress(Input.Buttons.X))
+                if (input.NewPress(Input.X))
                 {
                     BuyIt((PlayerIndex)i, true);
                 }
 
-                if (input.NewPress(Input.Buttons.B))
+                if (input.NewPress(Input.B))
                 {
                     Game1.scene = charSelect;
                 }

@@ -42,7 +42,7 @@ namespace Menus
                 Input input = inputs[i];
                 if (showMenu == false)
                 {
-                    if (input.NewPress((int)InputEnum.Start))
+                    if (input.NewPress(Input.START))
                     {
                         showMenu = true;
                         break;
@@ -50,25 +50,25 @@ namespace Menus
                 }
                 else
                 {
-                    if (input.NewPress((int)InputEnum.Up))
+                    if (input.NewPress(Input.UP))
                     {
                         if (selectedIdx > 0)
                             selectedIdx--;
                     }
-                    if (input.NewPress((int)InputEnum.Down))
+                    if (input.NewPress(Input.DOWN))
                     {
                         if (selectedIdx < items.Length - 1)
                             selectedIdx++;
                     }
-                    if (input.NewPress((int)InputEnum.X))
+                    if (input.NewPress(Input.X))
                     {
                         BuyIt((PlayerIndex)i, false);
                     }
-                    if (input.NewPress((int)InputEnum.A))
+                    if (input.NewPress(Input.A))
                     {
                         DoThing(i);
                     }
-                    if(input.buttons[(int)InputEnum.Back])
+                    if(input.buttons[Input.BACK])
                     {
                         quit = true;
                     }

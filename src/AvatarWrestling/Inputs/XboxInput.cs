@@ -19,15 +19,15 @@ namespace AvatarWrestling.Inputs
         public XboxInput(PlayerIndex plyr)
         {
             playerIndex = plyr;
-            buttons = new bool[(int)TWButton.END];
-            prevButtons = new bool[(int)TWButton.END];
+            buttons = new bool[Input.END];
+            prevButtons = new bool[Input.END];
         }
 
         public XboxInput()
         {
             playerIndex = PlayerIndex.One;
-            buttons = new bool[(int)TWButton.END];
-            prevButtons = new bool[(int)TWButton.END];
+            buttons = new bool[Input.END];
+            prevButtons = new bool[Input.END];
         }
 
 
@@ -35,13 +35,13 @@ namespace AvatarWrestling.Inputs
         {
             switch (btn)
             {
-                case (int)TWButton.START:
-                    if (buttons[(int)TWButton.START] && !prevButtons[(int)TWButton.START])
+                case Input.START:
+                    if (buttons[Input.START] && !prevButtons[Input.START])
                         return true;
                     else
                         return false;
-                case (int)TWButton.BACK:
-                    if (buttons[(int)TWButton.BACK] && !prevButtons[(int)TWButton.BACK])
+                case Input.BACK:
+                    if (buttons[Input.BACK] && !prevButtons[Input.BACK])
                         return true;
                     else
                         return false;
@@ -73,7 +73,7 @@ namespace AvatarWrestling.Inputs
             if ((int)playerIndex == -1) return;
 
 
-            for (int i = 0; i < (int)TWButton.END; i++)
+            for (int i = 0; i < Input.END; i++)
             {
                 prevButtons[i] = buttons[i];
             }
@@ -83,25 +83,25 @@ namespace AvatarWrestling.Inputs
             bool useKeyboard = state.DPad.Up == ButtonState.Pressed || state.DPad.Down == ButtonState.Pressed ||
                                 state.DPad.Left == ButtonState.Pressed || state.DPad.Right == ButtonState.Pressed;
 
-            buttons[(int)TWButton.UP] = state.DPad.Up == ButtonState.Pressed;
-            buttons[(int)TWButton.DOWN] = state.DPad.Down == ButtonState.Pressed;
-            buttons[(int)TWButton.LEFT] = state.DPad.Left == ButtonState.Pressed;
-            buttons[(int)TWButton.RIGHT] = state.DPad.Right == ButtonState.Pressed;
+            buttons[Input.UP] = state.DPad.Up == ButtonState.Pressed;
+            buttons[Input.DOWN] = state.DPad.Down == ButtonState.Pressed;
+            buttons[Input.LEFT] = state.DPad.Left == ButtonState.Pressed;
+            buttons[Input.RIGHT] = state.DPad.Right == ButtonState.Pressed;
 
-            if (buttons[(int)TWButton.UP] || buttons[(int)TWButton.DOWN] || buttons[(int)TWButton.LEFT] || buttons[(int)TWButton.RIGHT])
+            if (buttons[Input.UP] || buttons[Input.DOWN] || buttons[Input.LEFT] || buttons[Input.RIGHT])
             {
                 useKeyboard = true;
 
-                if (buttons[(int)TWButton.LEFT])
+                if (buttons[Input.LEFT])
                     L_Stick.X = -1;
-                if (buttons[(int)TWButton.RIGHT])
+                if (buttons[Input.RIGHT])
                     L_Stick.X = 1;
 
-                if (buttons[(int)TWButton.UP])
+                if (buttons[Input.UP])
                 {
                     L_Stick.Y = -1;
                 }
-                if (buttons[(int)TWButton.DOWN])
+                if (buttons[Input.DOWN])
                 {
                     L_Stick.Y = 1;
                 }
@@ -111,14 +111,14 @@ namespace AvatarWrestling.Inputs
 
             }
 
-            buttons[(int)TWButton.Z] = state.Buttons.A == ButtonState.Pressed;
-            buttons[(int)TWButton.X] = state.Buttons.B == ButtonState.Pressed;
-            buttons[(int)TWButton.A] = state.Buttons.X == ButtonState.Pressed;
-            buttons[(int)TWButton.S] = state.Buttons.Y == ButtonState.Pressed;
-            buttons[(int)TWButton.SHIFT_L] = state.Buttons.LeftShoulder == ButtonState.Pressed;
-            buttons[(int)TWButton.SHIFT_R] = state.Buttons.RightShoulder == ButtonState.Pressed;
-            buttons[(int)TWButton.BACK] = state.Buttons.Back == ButtonState.Pressed;
-            buttons[(int)TWButton.START] = state.Buttons.Start == ButtonState.Pressed;
+            buttons[Input.A] = state.Buttons.A == ButtonState.Pressed;
+            buttons[Input.B] = state.Buttons.B == ButtonState.Pressed;
+            buttons[Input.X] = state.Buttons.X == ButtonState.Pressed;
+            buttons[Input.Y] = state.Buttons.Y == ButtonState.Pressed;
+            buttons[Input.LB] = state.Buttons.LeftShoulder == ButtonState.Pressed;
+            buttons[Input.RB] = state.Buttons.RightShoulder == ButtonState.Pressed;
+            buttons[Input.BACK] = state.Buttons.Back == ButtonState.Pressed;
+            buttons[Input.START] = state.Buttons.Start == ButtonState.Pressed;
 
             if (!useKeyboard)
             {
@@ -134,13 +134,13 @@ namespace AvatarWrestling.Inputs
                 }
 
                 if (state.ThumbSticks.Left.Y > tol)
-                    buttons[(int)TWButton.UP] = true;
+                    buttons[Input.UP] = true;
                 if (state.ThumbSticks.Left.Y < -tol)
-                    buttons[(int)TWButton.DOWN] = true;
+                    buttons[Input.DOWN] = true;
                 if (state.ThumbSticks.Left.X < -tol)
-                    buttons[(int)TWButton.LEFT] = true;
+                    buttons[Input.LEFT] = true;
                 if (state.ThumbSticks.Left.X > tol)
-                    buttons[(int)TWButton.RIGHT] = true;
+                    buttons[Input.RIGHT] = true;
 
                 L_Stick = controller;
 
