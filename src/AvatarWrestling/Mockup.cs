@@ -230,6 +230,11 @@ namespace AvatarWrestling
 
 		public void SpawnCoins(Avatar in_av)
 		{
+			for(int i = 0; i < 3; i++)
+			{
+				Vector3 vel = new Vector3(MyRandom.NextDouble() * 200 - 100, 400, MyRandom.NextDouble() * 200 - 100);
+				coins.Add(new Coin(this, in_av, in_av.position + Vector3.Up * 50, vel));
+			}
 		}
 
 		public void TrackStates()

@@ -52,6 +52,12 @@ namespace AvatarWrestling.Renderers
             
             game.arena.Render(this);
 
+            foreach (Coin coin in game.coins)
+            {
+                if (coin.visible)
+                    MyModel.DrawModel(camera, coin.model, coin.position, coin.rotation);
+            }
+
             #region Debug Draw
 
             // The else after this block belongs to the avatar loop below, so avatars are drawn
