@@ -1,5 +1,7 @@
 using System;
 using Menus;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -40,6 +42,8 @@ namespace AvatarWrestling.Tests
     [Collection("Game")]
     public abstract class GameTest
     {
+        static int frame;
+
         protected Game1 Game { get { return GameFixture.Game; } }
 
         protected GameTest()
@@ -51,7 +55,12 @@ namespace AvatarWrestling.Tests
         protected void Step(int frames = 1)
         {
             for (int i = 0; i < frames; i++)
+            {
+                // Every frame is updated, every fourth one drawn too, to keep the run short.
+                if (++frame % 4 != 0)
+                    Game.SuppressDraw();
                 Game.RunOneFrame();
+            }
         }
 
         protected void Seconds(float seconds)
@@ -68,6 +77,48 @@ namespace AvatarWrestling.Tests
             Step(2);
             VirtualPad.Set(pad, button, false);
             Step(2);
+        }
+
+        /// <summary>
+        /// A match set up as Menu_StageSelect sets it up: the first slots for the pads, the next
+        /// for computer players, each on its own team, with random avatars.
+        /// </summary>
+        protected Mockup StartMatch(int humans, int computers, int stage = 0, int timeLimit = 10, float lifeScale = 1)
+        {
+            EventManager.ClearAll();
+            SetupInfo setup = new SetupInfo();
+            setup.matchSize = 4;
+            setup.teams = new int[4];
+            setup.portraits = new Texture2D[4];
+            for (int i = 0; i < humans + computers; i++)
+            {
+                setup.joined[i] = true;
+                setup.players[i] = i < humans ? i : -1;
+                setup.teams[i] = i;
+                setup.descriptions[i] = Helpers.CreateRandomDescription();
+                setup.renderers[i] = Helpers.CreateAvatarRenderer(setup.descriptions[i]);
+            }
+            setup.stageIdx = stage;
+            setup.timeLimit = timeLimit;
+            setup.lifeScale = lifeScale;
+
+            Mockup mockup = new Mockup(Game, setup);
+            IInputDevice[] devices = new IInputDevice[Constants.MAXPLAYERS];
+            for (int i = 0; i < devices.Length; i++)
+                devices[i] = HumanPlayer.GenerateDevice((PlayerIndex)i);
+            mockup.Init(devices);
+            Game1.scene = mockup;
+            return mockup;
+        }
+
+        /// <summary>
+        /// Runs the match's READY / FIGHT countdown out.
+        /// </summary>
+        protected void PastCountdown()
+        {
+            while (Mockup.Instance.countdown > 0)
+                Step();
+            Step();
         }
 
         protected Menu_Start StartScreen()

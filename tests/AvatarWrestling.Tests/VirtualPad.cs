@@ -18,6 +18,7 @@ namespace AvatarWrestling.Tests
         [DllImport(SDL)] static extern IntPtr SDL_JoystickOpen(int index);
         [DllImport(SDL)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
         [DllImport(SDL)] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
+        [DllImport(SDL)] static extern void SDL_JoystickUpdate();
 
         public const int A = 0, B = 1, X = 2, Y = 3, Back = 4, Start = 6,
             LB = 9, RB = 10, Up = 11, Down = 12, Left = 13, Right = 14;
@@ -42,6 +43,7 @@ namespace AvatarWrestling.Tests
         public static void Set(int pad, int button, bool down)
         {
             SDL_JoystickSetVirtualButton(pads[pad], button, (byte)(down ? 1 : 0));
+            SDL_JoystickUpdate();
         }
 
         /// <summary>
@@ -51,6 +53,7 @@ namespace AvatarWrestling.Tests
         {
             SDL_JoystickSetVirtualAxis(pads[pad], 0, (short)(x * 32767));
             SDL_JoystickSetVirtualAxis(pads[pad], 1, (short)(-y * 32767));
+            SDL_JoystickUpdate();
         }
 
         public static void ReleaseAll()
