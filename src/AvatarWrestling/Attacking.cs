@@ -517,6 +517,7 @@ namespace AvatarWrestling
                         type = AnimationType.Attack_Punch2,
                         speed = in_avatar.stats.attackSpeed
                     });
+                    hitType = HitType.Hit_L;
                 }
             }
         }
