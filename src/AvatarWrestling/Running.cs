@@ -205,8 +205,7 @@ namespace AvatarWrestling
             {
                 Avatar.position.X = MathHelper.Clamp(Avatar.position.X, -250, 250);
             }
-
-            if (bounceTimer <= 0)
+            else if (bounceTimer <= 0)
             {
                 checkRingCollision = true;
 
