@@ -15,6 +15,7 @@ namespace AvatarWrestling.Tests
     public class GameFixture : IDisposable
     {
         public static Game1 Game;
+        public static MovieClip FirstScene;
 
         public GameFixture()
         {
@@ -24,6 +25,7 @@ namespace AvatarWrestling.Tests
             Game = new Game1();
             Game.IsFixedTimeStep = false;
             Game.RunOneFrame();
+            FirstScene = Game1.scene;
         }
 
         public void Dispose()

@@ -11,7 +11,7 @@ namespace AvatarWrestling.Tests
         [Fact]
         public void GameStartsOnTheStartScreen()
         {
-            Assert.IsType<Menu_Start>(Game1.scene);
+            Assert.IsType<Menu_Start>(GameFixture.FirstScene);
             Assert.NotNull(Game1.impactFont);
         }
 
