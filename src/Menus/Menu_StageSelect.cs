@@ -44,6 +44,8 @@ namespace Menus
 
                 if (input.NewPress(Input.B))
                 {
+                    charSelect.inputDevices = inputDevices;
+                    charSelect.inputs = inputs;
                     Game1.scene = charSelect;
                     return;
                 }
