@@ -29,6 +29,8 @@ namespace Menus
             {
                 inputDevices[i] = HumanPlayer.GenerateDevice((PlayerIndex)i);
                 inputs[i] = new Input();
+                inputDevices[i].Update();
+                inputDevices[i].Update(inputs[i]);
             }
 
             sortedAvatars = new List<Avatar>(avatars);
