@@ -64,7 +64,10 @@ namespace Menus
         {
             if (avatars[i] != null)
             {
+                // The sprites drawn so far go out first, so the avatar stands over the menu.
+                Game1.Instance.SpriteBatch.End();
                 avatars[i].Render(view, projection);
+                Game1.Instance.SpriteBatch.Begin();
             }
         }
     }
