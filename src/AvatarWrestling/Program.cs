@@ -13,10 +13,12 @@ namespace AvatarWrestling
         {
             try
             {
-                using (Game1 game = new Game1())
-                {
-                    game.Run();
-                }
+                // Not a using block: a game that failed stays undisposed while the crash screen
+                // runs, as disposing it quits SDL before its GL context is deleted, and the crash
+                // screen's loop would then delete that context on a closed display.
+                Game1 game = new Game1();
+                game.Run();
+                game.Dispose();
             }
             catch (Exception ex)
             {
