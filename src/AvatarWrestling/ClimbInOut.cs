@@ -74,7 +74,7 @@ namespace AvatarWrestling
             }
             else
             {
-                Avatar.position = endPos;
+                Avatar.postInfo.SetVector(PostInfoVectorKey.Position, endPos);
                 new Normal(Avatar);
             }
         }
