@@ -103,7 +103,11 @@ namespace AvatarWrestling.Tests
             setup.stageIdx = stage;
             setup.timeLimit = timeLimit;
             setup.lifeScale = lifeScale;
+            return StartMatch(setup);
+        }
 
+        protected Mockup StartMatch(SetupInfo setup)
+        {
             Mockup mockup = new Mockup(Game, setup);
             IInputDevice[] devices = new IInputDevice[Constants.MAXPLAYERS];
             for (int i = 0; i < devices.Length; i++)

@@ -22,20 +22,6 @@ namespace AvatarWrestling.Tests
         const int Play = 0, TellFriends = 2, MoreGames = 3;
 
         [Fact]
-        public void StartShowsTheListAndDownAThenAOpensHowToPlay()
-        {
-            Menu_Start start = StartScreen();
-            Assert.False(start.showMenu);
-            Press(0, VirtualPad.Start);
-            Assert.True(start.showMenu);
-            Press(0, VirtualPad.Down);
-            Press(0, VirtualPad.A);
-            Assert.IsType<Menu_HowToPlay>(Game1.scene);
-            Press(0, VirtualPad.B);
-            Assert.Same(start, Game1.scene);
-        }
-
-        [Fact]
         public void TheListWaitsForStartAndItsHighlightStaysWithinIt()
         {
             Menu_Start start = StartScreen();
@@ -56,7 +42,7 @@ namespace AvatarWrestling.Tests
             Press(1, VirtualPad.Down);
             Press(1, VirtualPad.A);
             Assert.IsType<Menu_HowToPlay>(Game1.scene);
-            Press(1, VirtualPad.A);
+            Press(1, VirtualPad.B);
             Assert.Same(start, Game1.scene);
         }
 

@@ -650,12 +650,7 @@ namespace AvatarWrestling.Tests
                 setup.descriptions[i] = Helpers.CreateRandomDescription();
                 setup.renderers[i] = Helpers.CreateAvatarRenderer(setup.descriptions[i]);
             }
-            Mockup m = new Mockup(Game, setup);
-            IInputDevice[] devices = new IInputDevice[Constants.MAXPLAYERS];
-            for (int i = 0; i < devices.Length; i++)
-                devices[i] = HumanPlayer.GenerateDevice((PlayerIndex)i);
-            m.Init(devices);
-            Game1.scene = m;
+            Mockup m = StartMatch(setup);
             PastCountdown();
             Assert.Equal(2, m.avatars.Count);
             Assert.Equal(new Vector3(180, 0, 175), m.avatars[1].position);
