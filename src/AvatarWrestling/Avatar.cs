@@ -408,9 +408,9 @@ namespace AvatarWrestling
 
             bounds.Clear();
             Rectangle temp2 = FlipRectY(this.HitArea);
-            bounds.Add(new BoundingBox(new Vector3(temp2.X, temp2.Y, this.position.Z - 32), new Vector3(temp2.X + temp2.Width, temp2.Y - temp2.Height, this.position.Z + 32)));
+            bounds.Add(new BoundingBox(new Vector3(temp2.X, temp2.Y - temp2.Height, this.position.Z - 32), new Vector3(temp2.X + temp2.Width, temp2.Y, this.position.Z + 32)));
             temp2 = FlipRectY(this.CollisionRect);
-            bounds.Add(new BoundingBox(new Vector3(temp2.X, temp2.Y, this.position.Z - 32), new Vector3(temp2.X + temp2.Width, temp2.Y - temp2.Height, this.position.Z + 32)));
+            bounds.Add(new BoundingBox(new Vector3(temp2.X, temp2.Y - temp2.Height, this.position.Z - 32), new Vector3(temp2.X + temp2.Width, temp2.Y, this.position.Z + 32)));
            
             if (bouncing)
             {

@@ -45,7 +45,8 @@ namespace AvatarWrestling
 
             var backMod = Avatar.WALKSPEED * 1.33f;
 
-            moving = lStick.Length() > 0;
+            walkVelocity = Vector3.Zero;
+            moving = a1.Input.L_Stick.Length() > 0;
             lStick = Vector2.SmoothStep(lStick, a1.Input.L_Stick, .33f);
             if (moving)
             {

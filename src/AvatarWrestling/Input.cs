@@ -51,7 +51,7 @@ namespace AvatarWrestling
         public AIPlayer(Player in_p) : base(in_p)
         {
             EventManager.OnElimination += new PinnedEventHandler(Eliminated);
-            inputDevice = new AiInput(this);
+            inputDevice = aiInput = new AiInput(this);
         }
 
         public AIPlayer() : base()

@@ -166,7 +166,7 @@ namespace AvatarWrestling
 			}
 			Avatar av = new Avatar(this, players.Count - 1, pos, attr);
 			avatars.Add(av);
-			Lifebar lb = new Lifebar(avatars[avatars.Count - 1], setup.portraits[av.avatarNum]);
+			Lifebar lb = new Lifebar(avatars[avatars.Count - 1], in_p != -1 ? setup.portraits[in_p] : null);
 			lifebars.Add(lb);
 			AddUpdatable(lb);
 			avatarStates.Add(av.state);

@@ -69,6 +69,8 @@ namespace AvatarWrestling
 		{
 			foreach(Avatar av in game.avatars)
 			{
+				if(av.team == avatar.team)
+					continue;
 				bool justChill = false;
 				if(av.state.onGround != null)
 				{
@@ -157,16 +159,19 @@ namespace AvatarWrestling
 					dist = Vector3.Distance(av.position, avi.position);
 				}
 			}
-			return avatars[closestIdx];
+			return closestIdx < 0 ? null : avatars[closestIdx];
 		}
 
 		public List<Avatar> ClosestAvatars(int avIdx)
 		{
+			Avatar me = game.avatars[avIdx];
 			List<Avatar> tmp = new List<Avatar>(game.avatars);
 			List<Avatar> closest = new List<Avatar>();
-			while(closest.Count < tmp.Count)
+			while(tmp.Count > 1)
 			{
-				Avatar av = ClosestAvatar(avIdx, tmp);
+				Avatar av = ClosestAvatar(tmp.IndexOf(me), tmp);
+				if(av == null)
+					break;
 				closest.Add(av);
 				tmp.Remove(av);
 			}

@@ -42,7 +42,7 @@ namespace AvatarWrestling
             float WALKSPEED = Avatar.WALKSPEED;
             float RUNSPEED = Avatar.WALKSPEED * 1.33f;
 
-            moving = lStick.Length() > 0.0f;
+            moving = this.Avatar.Input.L_Stick.Length() > 0.0f;
             lStick = Vector2.SmoothStep(lStick, this.Avatar.Input.L_Stick, 0.33f);
 
             if (moving)
@@ -300,7 +300,7 @@ namespace AvatarWrestling
                 else
                     climbTimer = 0;
             }
-            else
+            else if (walkVelocity.X * this.Avatar.position.X > 0 || walkVelocity.Z * this.Avatar.position.Z > 0)
             {
                 climbTimer += Time.fixedDeltaTime;
 
@@ -312,6 +312,8 @@ namespace AvatarWrestling
                         new TurnBuckle(this.Avatar);
                 }
             }
+            else
+                climbTimer = 0;
         }
         public override void PostProcess()
         {

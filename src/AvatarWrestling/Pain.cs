@@ -267,10 +267,10 @@ namespace AvatarWrestling
 
                 Avatar.PlayAnimation(AnimationType.Fall);
                 bouncing = true;
-                doBounce = false;
 
                 if (!doBounce)
                     Game.camera.Shake(0.66f);
+                doBounce = false;
 
                 foreach (var other in Game.avatars)
                     if (other != this.Avatar)

@@ -56,6 +56,7 @@ namespace AvatarWrestling
             if (pinTimer >= 3f)
             {
                 FinishPin();
+                return;
             }
 
             // interrupted by damage, just change the pinning state off
@@ -234,8 +235,8 @@ namespace AvatarWrestling
                 }
             }
 
-            // this will trigger the finished state of the pin
-            if (pinTimer >= 3f)
+            // this will trigger the finished state of the pin once the post-pin delay has run out
+            if (pinTimer >= 3f && postPinTimer <= 0)
             {
                 FinishPin();
                 return;

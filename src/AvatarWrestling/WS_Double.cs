@@ -28,7 +28,8 @@ namespace AvatarWrestling
 
             Game1.Log("new " + this + " " + in_avatar1.avatarNum+","+in_avatar2.avatarNum);
             
-            statesMade += 2;
+            if (debugStates)
+                statesMade += 2;
 
             if (in_avatar1 == null || in_avatar2 == null) 
                 throw new Exception("wsdouble with null avatars"); 
@@ -43,7 +44,15 @@ namespace AvatarWrestling
             {
                 EventManager.TriggerInterrupt(this, in_avatar1);
                 EventManager.TriggerInterrupt(this, in_avatar2);
-                if (aborted) { Game1.Log("ABORT!\n");  return; }
+                if (aborted)
+                {
+                    Game1.Log("ABORT!\n");
+                    if (debugStates)
+                        statesMade -= 2;
+                    if (this == firstState)
+                        firstState = null;
+                    return;
+                }
             }
 
 

@@ -75,8 +75,8 @@ namespace AvatarWrestling
         /// <summary>
         /// Debug bookkeeping: firstState is the outermost state being constructed, so states
         /// created while it is built, for example by interrupt handlers, don't take its place;
-        /// statesMade counts up in constructors only when debugStates is set, and counts down in
-        /// every SetFinished.
+        /// statesMade counts up in constructors and down in SetFinished only when debugStates is
+        /// set; an aborted state takes its count back.
         /// </summary>
         public static bool debugStates = false;
         public static WrestleState firstState = null;
@@ -103,7 +103,8 @@ namespace AvatarWrestling
         /// </summary>
         public virtual void SetFinished()
         {
-            statesMade--;
+            if (debugStates)
+                statesMade--;
             finished = true;
             EventManager.TriggerFinish(this);
         }
@@ -294,6 +295,10 @@ namespace AvatarWrestling
             if (aborted)
             {
                 Game1.Log("ABORT!\n");
+                if (debugStates)
+                    statesMade--;
+                if (this == firstState)
+                    firstState = null;
                 return;
             }
             if (in_avatar != null)

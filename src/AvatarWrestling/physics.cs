@@ -39,7 +39,7 @@ namespace AvatarWrestling
                 new Vector3(-CLIMBPOS, HEIGHT, 250)
             };
 
-        private State state = State.Ready;
+        private State state = State.ClimbUp;
 
         private Vector3 startPos;
         private Vector3 endPos;

@@ -83,12 +83,14 @@ namespace AvatarWrestling.Tests
 
         /// <summary>
         /// A match set up as Menu_StageSelect sets it up: the first slots for the pads, the next
-        /// for computer players, each on its own team, with random avatars.
+        /// for computer players, each on its own team unless teams are given, with random avatars.
         /// </summary>
-        protected Mockup StartMatch(int humans, int computers, int stage = 0, int timeLimit = 10, float lifeScale = 1)
+        protected Mockup StartMatch(int humans, int computers, int stage = 0, int timeLimit = 10, float lifeScale = 1,
+            MatchType type = MatchType.BattleRoyale, int[] teams = null)
         {
             EventManager.ClearAll();
             SetupInfo setup = new SetupInfo();
+            setup.type = type;
             setup.matchSize = 4;
             setup.teams = new int[4];
             setup.portraits = new Texture2D[4];
@@ -96,7 +98,7 @@ namespace AvatarWrestling.Tests
             {
                 setup.joined[i] = true;
                 setup.players[i] = i < humans ? i : -1;
-                setup.teams[i] = i;
+                setup.teams[i] = teams == null ? i : teams[i];
                 setup.descriptions[i] = Helpers.CreateRandomDescription();
                 setup.renderers[i] = Helpers.CreateAvatarRenderer(setup.descriptions[i]);
             }

@@ -88,6 +88,8 @@ namespace AvatarWrestling.Tests
             Assert.Equal(-250f, a.position.X);
             Assert.IsType<Normal>(a.state);
             VirtualPad.Stick(0, 0, 0);
+            Step(3);
+            Assert.Equal(AnimationType.Idle, a.AnimationType);
 
             float z = a.position.Z;
             VirtualPad.Set(0, VirtualPad.Up, true);
@@ -101,6 +103,17 @@ namespace AvatarWrestling.Tests
             VirtualPad.Set(0, VirtualPad.Right, false);
             Assert.Equal(1, a.Direction);
             Assert.True(a.position.X > -230);
+
+            // Up, then straight to Right on the pad: the walk turns fully sideways.
+            VirtualPad.Set(0, VirtualPad.Up, true);
+            Step(10);
+            VirtualPad.Set(0, VirtualPad.Up, false);
+            VirtualPad.Set(0, VirtualPad.Right, true);
+            Step(20);
+            z = a.position.Z;
+            Step(20);
+            VirtualPad.Set(0, VirtualPad.Right, false);
+            Assert.InRange(a.position.Z, z - 1, z + 1);
         }
 
         /// <summary>

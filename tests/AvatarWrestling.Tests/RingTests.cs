@@ -290,18 +290,22 @@ namespace AvatarWrestling.Tests
             VirtualPad.Set(0, VirtualPad.Up, true);
             Assert.True(StepUntil(() => p1.state.turnbuckle != null, 3));
             VirtualPad.ReleaseAll();
+            Step();
+            Assert.True(p1.position.Y < TurnBuckle.HEIGHT);
             Assert.True(StepUntil(() => p1.position.Y == TurnBuckle.HEIGHT, 1));
         }
 
         [Fact]
-        public void StandingInACornerClimbsItAndXElbowDropsOntoADownedFoe()
+        public void PushingIntoACornerClimbsItAndXElbowDropsOntoADownedFoe()
         {
             Match(2);
             Avatar p1 = Av(0), p2 = Av(1);
             Place(p2, new Vector3(150, 0, -200));
             p2.health = p2.maxHealth / 4;
             KnockDown(p2);
-            Place(p1, new Vector3(200, 0, -200));
+            Place(p1, new Vector3(250, 0, -250));
+            Seconds(1);
+            Assert.Null(p1.state.turnbuckle);
             ClimbCorner(p1);
             Assert.True(Mockup.Instance.turnbuckles[1]);
 
@@ -656,6 +660,52 @@ namespace AvatarWrestling.Tests
             Assert.Equal(new Vector3(180, 0, 175), m.avatars[1].position);
             Assert.Equal(-1, m.avatars[1].Direction);
             Assert.IsType<AIPlayer>(m.avatars[1].Player);
+        }
+
+        [Fact]
+        public void TagTeamMatchStartsWithTheSecondOfEachTeamWaitingOutside()
+        {
+            // As when the game starts: no state is being built and none is counted.
+            WrestleState.firstState = null;
+            WrestleState.statesMade = 0;
+            Mockup m = StartMatch(4, 0, type: MatchType.TagTeam, teams: new[] { 0, 0, 1, 1 });
+            PastCountdown();
+            Assert.NotNull(Av(1).state.waitTag);
+            Assert.NotNull(Av(3).state.waitTag);
+            Assert.True(Av(1).outOfRing && Av(3).outOfRing);
+            Assert.IsType<Normal>(Av(0).state);
+        }
+
+        [Fact]
+        public void NearbyFoesLeaveOutTheWrestlersOwnTeam()
+        {
+            // Four on their own teams: the others from nearest to farthest.
+            Match(4);
+            Place(Av(0), new Vector3(-200, 0, 0));
+            Place(Av(1), new Vector3(150, 0, 0));
+            Place(Av(2), new Vector3(-100, 0, 0));
+            Place(Av(3), new Vector3(0, 0, 0));
+            Step();
+            Assert.Equal(new[] { Av(2), Av(3), Av(1) }, Av(0).nearby.ClosestAvatars(0));
+
+            // A downed partner is no foe to pin: X beside it punches.
+            StartMatch(3, 0, type: MatchType.OneOnOne, teams: new[] { 0, 0, 1 });
+            PastCountdown();
+            Avatar p1 = Av(0), p2 = Av(1);
+            Place(p1, new Vector3(-250, 0, 0));
+            Place(p2, new Vector3(-150, 0, 0));
+            Place(Av(2), new Vector3(200, 0, 150));
+            KnockDown(p2);
+            Beside(p1, p2, true);
+            Step(2);
+            Assert.Null(p1.nearby.downEnemy);
+            Press(0, VirtualPad.X);
+            Assert.Null(p2.state.pin);
+
+            // Two partners alone have no one to face.
+            StartMatch(2, 0, type: MatchType.OneOnOne, teams: new[] { 0, 0 });
+            PastCountdown();
+            Assert.Null(Av(0).nearby.closest);
         }
     }
 }

@@ -91,6 +91,7 @@ namespace AvatarWrestling.Inputs
             if (buttons[Input.UP] || buttons[Input.DOWN] || buttons[Input.LEFT] || buttons[Input.RIGHT])
             {
                 useKeyboard = true;
+                L_Stick = Vector2.Zero;
 
                 if (buttons[Input.LEFT])
                     L_Stick.X = -1;
