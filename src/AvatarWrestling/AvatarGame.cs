@@ -212,8 +212,12 @@ namespace AvatarWrestling
 
         public static Cue Play(Sounds sound, Vector2 pos)
         {
-            // A fresh default listener is used with the emitter placed at (pos, 0), so the cue is
-            // positioned relative to that listener.
+            // Like the other Play, returns null when muted, when effects are disabled or after
+            // Shutdown. A fresh default listener is used with the emitter placed at (pos, 0), so
+            // the cue is positioned relative to that listener.
+            if (muted || !Game1.sfxEnabled || soundbank.IsDisposed)
+                return null;
+
             AudioListener listener = new AudioListener();
             AudioEmitter emitter = new AudioEmitter();
 
@@ -230,7 +234,10 @@ namespace AvatarWrestling
         public static void PlayCue(Sounds sound)
         {
             // The sound bank plays the cue without returning it, so the caller gets no Cue to
-            // control.
+            // control. Nothing plays when muted or when effects are disabled.
+            if (muted || !Game1.sfxEnabled)
+                return;
+
             soundbank.PlayCue(cueNames[(int)sound]);
         }
 
@@ -238,9 +245,10 @@ namespace AvatarWrestling
 
         public override void Update(GameTime gameTime)
         {
-            // Outside a Mockup scene, menu music is kept playing. Inside one, fight music starts
-            // once the countdown is 0 or less, and before that music is stopped every frame.
-            if (currentMusic != Music.Menu && !(Game1.scene is Mockup))
+            // Outside a Mockup scene and the other-games menu, menu music is kept playing. Inside
+            // a Mockup, fight music starts once the countdown is 0 or less, and before that music
+            // is stopped every frame.
+            if (currentMusic != Music.Menu && !(Game1.scene is Mockup) && !(Game1.scene is Menus.Menu_OtherGames))
             {
                 PlayMusic(Music.Menu);
             }

@@ -64,7 +64,7 @@ namespace AvatarWrestling
                     if (in_texture != null)
                         effect.Texture = in_texture;
                     effect.Projection = camera.projection;
-                    effect.World = transforms[mesh.ParentBone.Index];
+                    effect.World = transforms[mesh.ParentBone.Index] * Matrix.CreateRotationY(Rotation.Y) * Matrix.CreateTranslation(Position);
 
                 }
                 mesh.Draw();

@@ -104,7 +104,8 @@ namespace AvatarWrestling
                     line = sr.ReadLine();
                     if (line == null) break;
                     string[] vals = line.Split(',');
-                    
+                    if (vals.Length <= 1) break;
+
                     int[] arr = new int[4];
                     var j = 0;
                     for (; j < 4; j++)
@@ -113,7 +114,6 @@ namespace AvatarWrestling
                     }
                     bounds.Add(new Rectangle(arr[0], arr[1], arr[2], arr[3]));
                     count++;
-                    if (vals.Length <= 1) break;
                 }
             }
         }
@@ -224,8 +224,9 @@ namespace AvatarWrestling
                     {
                         if (s.ToLower().Contains("hitarea"))
                         {
-                            ctr++;
+                            break;
                         }
+                        ctr++;
                     }
 
                     string search = "hitarea = ";
@@ -278,6 +279,7 @@ namespace AvatarWrestling
                     if (f.hitArea != Rectangle.Empty)
                     {
                         if (maxhitarea == Rectangle.Empty) maxhitarea = f.hitArea;
+                        else maxhitarea = Rectangle.Union(maxhitarea, f.hitArea);
                     }
                 }
 

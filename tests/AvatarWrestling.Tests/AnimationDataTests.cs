@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace AvatarWrestling.Tests
@@ -62,6 +65,26 @@ namespace AvatarWrestling.Tests
             // NearbyStuff reads the punch range of this one.
             Assert.True(MyAnimation.maxHitRanges.ContainsKey(AnimationType.Attack_Punch3));
             Assert.Empty(faults);
+        }
+
+        [Fact]
+        public void AFrameLineReadsItsHitAreaAfterARepeatField()
+        {
+            string name = "Content/hitAreaAfterRepeat.txt";
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, name),
+                "Attack_Punch1, Frame = 0\n0, Repeat = 2, HitArea = 5:60:68:50\n1, Repeat = 1\n");
+            try
+            {
+                MyAnimation.ReadAnimations(name);
+                MyAnimation punch = new MyAnimation(AnimationType.Attack_Punch1);
+                Assert.Equal(3, punch.AnimFrameLength);
+                Assert.Equal(new Rectangle(5, 60, 68, 50), punch.HitArea);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(AppContext.BaseDirectory, name));
+                MyAnimation.InitAnims();
+            }
         }
     }
 }

@@ -76,7 +76,7 @@ namespace AvatarWrestling.Renderers
         public void Update(Avatar in_avatar)
         {
             // Hurt or grounded wrestlers, and any in the Fall animation, squint with a sad mouth;
-            // attacking wrestlers and those in Victory look angry; everyone else is neutral. The
+            // attacking wrestlers look angry, those in Victory happy; everyone else is neutral. The
             // expression is rebuilt on every call, so it never outlives the state that chose it.
             if (in_avatar.state.pain != null || in_avatar.state.onGround != null || in_avatar.AnimationType == AnimationType.Fall)
             {
@@ -86,7 +86,7 @@ namespace AvatarWrestling.Renderers
                 customExpression.LeftEyebrow = AvatarEyebrow.Angry;
                 customExpression.RightEyebrow = AvatarEyebrow.Angry;
             }
-            else if (in_avatar.state.attack != null || in_avatar.AnimationType == AnimationType.Victory)
+            else if (in_avatar.state.attack != null && in_avatar.AnimationType != AnimationType.Victory)
             {
                 customExpression.Mouth = AvatarMouth.Angry;
                 customExpression.LeftEye = AvatarEye.Angry;
