@@ -21,6 +21,7 @@ namespace Menus
                 {
                     onFinish();
                     onFinish = null;
+                    active = false;
                 }
             }
         }
@@ -28,7 +29,7 @@ namespace Menus
         {
             if (!active)
                 return;
-            Color col = Color.Lerp(Color.Transparent, Color.Black, .5f);
+            Color col = Color.Lerp(Color.Transparent, Color.Black, timer / length);
             in_sb.Draw(Game1.pixel, Constants.screenRect, col);
         }
     }

@@ -59,8 +59,8 @@ namespace Menus
             try
             {
                 GamerProfile profile = gamer.GetProfile();
-                Stream picture = profile.GetGamerPicture();
-                portraits[idx] = Texture2D.FromStream(game.GraphicsDevice, picture);
+                using (Stream picture = profile.GetGamerPicture())
+                    portraits[idx] = Texture2D.FromStream(game.GraphicsDevice, picture);
             }
             catch
             {

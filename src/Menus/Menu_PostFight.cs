@@ -96,7 +96,7 @@ namespace Menus
 
                 spriteBatch.Draw(Game1.pixel, new Rectangle(218 + i * 229, 427, 181, 166), new Color(0, 0, 0, .75f));
 
-                MyDrawString(Game1.impactFont, "P" + i, new Vector2(306 + i * 229, 118), FontAlignment.Center, Color.White);
+                MyDrawString(Game1.impactFont, "P" + (i + 1), new Vector2(306 + i * 229, 118), FontAlignment.Center, Color.White);
                 MyDrawString(Game1.impactFont, ranks[rank], new Vector2(306 + i * 229, 465), FontAlignment.Center, Color.Yellow);
                 MyDrawString(Game1.impactFont, avatars[i].points.ToString(), new Vector2(306 + i * 229, 510), FontAlignment.Center, rank == 0 ? Color.White : Color.Gray);
                 MyDrawString(Game1.impactFont, avatars[i].outDamage.ToString(), new Vector2(306 + i * 229, 560), FontAlignment.Center, rank == 0 ? Color.White : Color.Gray);

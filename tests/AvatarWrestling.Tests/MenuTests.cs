@@ -191,6 +191,9 @@ namespace AvatarWrestling.Tests
                 Assert.Equal(0.5f, charSelect.setupInfo.lifeScale);
                 Assert.Equal(18 * 60f, match.clock.time);
                 Assert.Equal(2, match.avatars.Count);
+                MenuFader fade = Field<MenuFader>(stageSelect, "fade");
+                fade.Update();
+                Assert.False(fade.active);
             }
             finally
             {
