@@ -123,7 +123,8 @@ namespace AvatarWrestling
                 return;
             }
 
-            if (mash != null)
+            // after the count of three only the post-pin delay runs out
+            if (mash != null && pinTimer < 3f)
             {
                 mash.Update();
                 if (mash.completed)
