@@ -19,14 +19,14 @@ namespace CollisionSample
             // With the identity matrix, w is 1 and the result equals the input. When w is zero,
             // 1/w is infinite and the components become infinite or NaN.
             float w = (position.X * matrix.M14) + (position.Y * matrix.M24) + (position.Z * matrix.M34) + matrix.M44;
-            float num = 1f / w;
+            float invW = 1f / w;
             float x = (((position.X * matrix.M11) + (position.Y * matrix.M21)) + (position.Z * matrix.M31)) + matrix.M41;
             float y = (((position.X * matrix.M12) + (position.Y * matrix.M22)) + (position.Z * matrix.M32)) + matrix.M42;
             float z = (((position.X * matrix.M13) + (position.Y * matrix.M23)) + (position.Z * matrix.M33)) + matrix.M43;
             result = new Vector3();
-            result.X = x * num;
-            result.Y = y * num;
-            result.Z = z * num;
+            result.X = x * invW;
+            result.Y = y * invW;
+            result.Z = z * invW;
         }
     }
 }

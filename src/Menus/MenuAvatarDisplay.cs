@@ -17,14 +17,13 @@ namespace Menus
         };
         private Matrix projection;
         private Matrix view;
-        public MenuAvatar[] avatars = new MenuAvatar[4];
+        public MenuAvatar[] avatars = new MenuAvatar[Constants.MAXPLAYERS];
 
         public MenuAvatarDisplay(Game1 game, List<Avatar> in_avatars) : this(game)
         {
             for (int i = 0; i < in_avatars.Count; i++)
             {
-                Avatar a = in_avatars[i];
-                avatars[i] = new MenuAvatar(a);
+                avatars[i] = new MenuAvatar(in_avatars[i]);
                 avatars[i].transform.position = avatarPositions[i];
                 avatars[i].Play(AvatarAnimationPreset.Stand0);
             }

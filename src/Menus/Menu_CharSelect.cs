@@ -16,8 +16,8 @@ namespace Menus
         bool prevStart = false;
         MenuAvatarDisplay avatarDisplay;
         int callbacksWaiting;
-        Texture2D[] portraits = new Texture2D[4];
-        string[] gamerTags = new string[4]; 
+        Texture2D[] portraits = new Texture2D[Constants.MAXPLAYERS];
+        string[] gamerTags = new string[Constants.MAXPLAYERS]; 
         Vector3 p = new Vector3(0, 1.85f, 7.50f);
         Vector3 t = new Vector3(0, 0.85f, 0f);
 
@@ -27,8 +27,8 @@ namespace Menus
             Instance = this;
             this.tOverlay = Game1.Instance.Content.Load<Texture2D>("gfx/menu_charSelect");
             setupInfo = new SetupInfo();
-            setupInfo.matchSize = 4;
-            this.joined = new bool[4];
+            setupInfo.matchSize = Constants.MAXPLAYERS;
+            this.joined = new bool[Constants.MAXPLAYERS];
         }
 
         public void GetDescCallback(IAsyncResult target)
@@ -85,7 +85,7 @@ namespace Menus
             }
             if (numJoined < 2) return;
 
-            setupInfo.teams = new int[4];
+            setupInfo.teams = new int[Constants.MAXPLAYERS];
             setupInfo.joined = joined;
 
             setupInfo.portraits = portraits;
@@ -252,15 +252,14 @@ namespace Menus
 
         public override void Render()
         {
-            SpriteBatch sb = this.SpriteBatch;
-            SpriteBatch.Draw(Game1.pixel, new Rectangle(0, 0, 1280, 720), Color.Black);
+            SpriteBatch.Draw(Game1.pixel, Constants.screenRect, Color.Black);
             
             SpriteBatch.Draw(tBackgroundDark, 
                              Vector2.Zero, 
                              Color.White);
             SpriteBatch.Draw(tOverlay, 
                              Vector2.Zero,
-                             new Rectangle(0, 0, 1280, 720),
+                             Constants.screenRect,
                              Color.White);
 
             bool joinedAnyHumans = false;
@@ -280,7 +279,7 @@ namespace Menus
                     MovieClip.MyDrawString(Game1.impactFont, gamerTags[i], new Vector2(306 + i * 229, 118), FontAlignment.Center, 
                         Color.White, Vector2.One/1.25f, Vector2.One*2);
                 }
-                if (portraits[i] != null) sb.Draw(portraits[i], new Rectangle(209 + off, 172, 189, 189), Color.White);
+                if (portraits[i] != null) SpriteBatch.Draw(portraits[i], new Rectangle(209 + off, 172, 189, 189), Color.White);
 
                 avatarDisplay.Render(i);
             }

@@ -84,7 +84,6 @@ namespace Menus
 
         public override void Render()
         {
-            SpriteBatch spriteBatch = SpriteBatch;
             SpriteBatch.Draw(tBackgroundDark, Vector2.Zero, new Rectangle(0, 0, game.GraphicsDevice.Viewport.Width, game.GraphicsDevice.Viewport.Height), Color.White);
             SpriteBatch.Draw(tOverlay, Vector2.Zero, new Rectangle(0, 0, game.GraphicsDevice.Viewport.Width, game.GraphicsDevice.Viewport.Height), Color.White);
             for (int i = 0; i < avatars.Count; i++)
@@ -94,7 +93,7 @@ namespace Menus
 
                 avatarDisplay.Render(i);
 
-                spriteBatch.Draw(Game1.pixel, new Rectangle(218 + i * 229, 427, 181, 166), new Color(0, 0, 0, .75f));
+                SpriteBatch.Draw(Game1.pixel, new Rectangle(218 + i * 229, 427, 181, 166), new Color(0, 0, 0, .75f));
 
                 MyDrawString(Game1.impactFont, "P" + (i + 1), new Vector2(306 + i * 229, 118), FontAlignment.Center, Color.White);
                 MyDrawString(Game1.impactFont, ranks[rank], new Vector2(306 + i * 229, 465), FontAlignment.Center, Color.Yellow);

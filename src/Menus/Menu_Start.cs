@@ -66,7 +66,7 @@ namespace Menus
                     }
                     if (input.NewPress(Input.A))
                     {
-                        DoThing(i);
+                        ChooseItem(i);
                     }
                     if(input.buttons[Input.BACK])
                     {
@@ -88,7 +88,7 @@ namespace Menus
             }
         }
 
-        private void DoThing(int in_idx)
+        private void ChooseItem(int in_idx)
         {
             switch (selectedIdx)
             {

@@ -39,7 +39,7 @@ namespace NetworkPrediction
 	            valueSum = 0;
 	            foreach (float v in this.sampleValues)
 	            {
-	                valueSum += ((float) v);
+	                valueSum += v;
 	            }
 	        }
 	    }

@@ -1,5 +1,0 @@
-using Microsoft.Xna.Framework;
-
-namespace AvatarWrestling
-{
-}
