@@ -106,15 +106,15 @@ namespace AvatarWrestling
         protected override void Draw(GameTime gameTime)
         {
             this.GraphicsDevice.Clear(Color.Black);
-            Vector2 vector;
+            Vector2 textPosition;
             {
                 Viewport viewport = GraphicsDevice.Viewport;
                 // The text starts at the top-left of the title-safe area so the screen edge does
                 // not cut it off.
-                vector = new Vector2(viewport.TitleSafeArea.X, (float)GraphicsDevice.Viewport.TitleSafeArea.Y);
+                textPosition = new Vector2(viewport.TitleSafeArea.X, GraphicsDevice.Viewport.TitleSafeArea.Y);
             }
             this.batch.Begin();
-            this.batch.DrawString(this.font, this.exception.ToString(), vector, Color.White);
+            this.batch.DrawString(this.font, this.exception.ToString(), textPosition, Color.White);
             this.batch.End();
 
             base.Draw(gameTime);
@@ -152,8 +152,7 @@ namespace AvatarWrestling
 
         public static Cue GetCue(Sounds sound)
         {
-            Cue snd = soundbank.GetCue(cueNames[(int)sound]);
-            return snd;
+            return soundbank.GetCue(cueNames[(int)sound]);
         }
 
         public static Cue Play(Sounds sound)

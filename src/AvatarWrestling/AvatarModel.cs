@@ -21,9 +21,7 @@ namespace AvatarWrestling
 
         public static AvatarModel Generate()
         {
-            AvatarModel model = null;
-
-            return model;
+            return null;
         }
 
         public virtual void Render(Camera camera, Avatar in_avatar)
@@ -32,7 +30,7 @@ namespace AvatarWrestling
 
         public virtual float DescriptionHeight
         {
-            get { return 1.432f; }
+            get { return Avatar.DefaultAvatarHeight; }
         }
     }
 }

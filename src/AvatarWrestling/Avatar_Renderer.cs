@@ -20,8 +20,6 @@ namespace AvatarWrestling
 
         public static void DrawModel(Camera camera, Microsoft.Xna.Framework.Graphics.Model m, Vector3 Position, Vector3 Rotation)
         {
-            GraphicsDevice device = Game1.Instance.GraphicsDevice;
-
             // Copy any parent transforms.
             Matrix[] transforms = new Matrix[m.Bones.Count];
             m.CopyAbsoluteBoneTransformsTo(transforms);
@@ -46,8 +44,6 @@ namespace AvatarWrestling
 
         public static void DrawModel(Camera camera, Model m, Vector3 Position, Vector3 Rotation, Texture2D in_texture)
         {
-            GraphicsDevice device = Game1.Instance.GraphicsDevice;
-
             // Copy any parent transforms.
             Matrix[] transforms = new Matrix[m.Bones.Count];
             m.CopyAbsoluteBoneTransformsTo(transforms);

@@ -120,8 +120,7 @@ namespace AvatarWrestling
             float camDist = scene.Radius / (float)Math.Sin(FOV);
             camDist = MathHelper.Clamp(camDist, minDist, camDist);
 
-            Vector3 dir = direction;
-            position += dir * camDist;
+            position += direction * camDist;
 
             blendSpeed = MathHelper.Lerp(blendSpeed, targetBlend, Time.fixedDeltaTime);
             position = Vector3.SmoothStep(oldPos, position, blendSpeed);

@@ -13,7 +13,7 @@ namespace AvatarWrestling
     public class Coin : Transform
     {
         static float RANGE = 100, TOUCH_RANGE = 25;
-        static float FLICKER_RATE = 4f / 60f;
+        static float FLICKER_RATE = 4f / Constants.FPS;
 
         private Avatar target;
         public Vector3 velocity;

@@ -23,10 +23,9 @@ namespace AvatarWrestling
         public Frame(int t, DamageType dmg, Rectangle ha, Rectangle c, int animOffset, int in_rotation) : this(t, dmg, ha, c, Rectangle.Empty, animOffset, in_rotation) {}
         public Frame(int t, DamageType in_damageType, Rectangle ha, Rectangle c, Rectangle c2, int animOffset, float in_rotation)
         {
-            int i = t;
             damageType = in_damageType;
             rotation = new Vector3(0, in_rotation, 0);
-            mayaFrameIdx = i + animOffset; 
+            mayaFrameIdx = t + animOffset; 
             frameNum = t;
         }
         public Frame(int t, Rectangle c) : this(t, DamageType.Punch, Rectangle.Empty, c, Rectangle.Empty, 0, 0) {}

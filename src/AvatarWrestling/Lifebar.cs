@@ -33,8 +33,8 @@ namespace AvatarWrestling
 			if(flashTimer > 0)
 			{
 				flashTimer -= Time.fixedDeltaTime;
-				offset.X += (float)(MyRandom.NextDouble() * 30 - 15);
-				offset.Y += (float)(MyRandom.NextDouble() * 30 - 15);
+				offset.X += MyRandom.NextDouble() * 30 - 15;
+				offset.Y += MyRandom.NextDouble() * 30 - 15;
 			}
 		}
 
@@ -52,43 +52,43 @@ namespace AvatarWrestling
 				return;
 
 			int width = 253;
-			int xpos = (int)139 + avatar.avatarNum * width;
+			int xpos = 139 + avatar.avatarNum * width;
 			int firstY = 0;
 			int stepY = 360;
 
-			Rectangle backingBar_rect = new Rectangle(xpos, stepY, width, stepY);
-			Rectangle frontingBar_rect = new Rectangle(xpos, stepY, width, stepY);
+			Rectangle backingBarRect = new Rectangle(xpos, stepY, width, stepY);
+			Rectangle backingBarSource = new Rectangle(xpos, stepY, width, stepY);
 
-			backingBar_rect.X += (int)offset.X;
-			backingBar_rect.Y += (int)offset.Y;
+			backingBarRect.X += (int)offset.X;
+			backingBarRect.Y += (int)offset.Y;
 			SpriteBatch spriteBatch = Game1.Instance.SpriteBatch;
 
-			spriteBatch.Draw(tGui, backingBar_rect, frontingBar_rect, Color.Red);
+			spriteBatch.Draw(tGui, backingBarRect, backingBarSource, Color.Red);
 
-			Rectangle porPos = new Rectangle((int)(142 + 253 * avatar.avatarNum + offset.X), (int)(588 + offset.Y), (int)64, (int)64);
-			spriteBatch.Draw(tPortrait, porPos, Color.White);
+			Rectangle portraitRect = new Rectangle((int)(142 + width * avatar.avatarNum + offset.X), (int)(588 + offset.Y), 64, 64);
+			spriteBatch.Draw(tPortrait, portraitRect, Color.White);
 
 
 
-			Rectangle hb_portrait = new Rectangle(xpos, firstY, 70, stepY);
-			Rectangle hb_VText = new Rectangle(xpos, stepY, 70, stepY);
-			float hb_max = 108;
+			Rectangle frameSource = new Rectangle(xpos, firstY, 70, stepY);
+			Rectangle frameRect = new Rectangle(xpos, stepY, 70, stepY);
+			float healthBarWidth = 108;
 
-			hb_VText.X += (int)offset.X;
-			hb_VText.Y += (int)offset.Y;
+			frameRect.X += (int)offset.X;
+			frameRect.Y += (int)offset.Y;
 
-			spriteBatch.Draw(tGui, hb_VText, hb_portrait, Color.White);
+			spriteBatch.Draw(tGui, frameRect, frameSource, Color.White);
 
 			xpos = 145 + width * avatar.avatarNum + 64;
 
-			float w = ((float)avatar.health / avatar.maxHealth);
-			Rectangle hb = new Rectangle(xpos, stepY, (int)(w * hb_max), stepY);
-			Rectangle warn = new Rectangle(xpos, firstY, (int)(w * hb_max), stepY);
+			float healthFraction = avatar.health / avatar.maxHealth;
+			Rectangle healthRect = new Rectangle(xpos, stepY, (int)(healthFraction * healthBarWidth), stepY);
+			Rectangle healthSource = new Rectangle(xpos, firstY, (int)(healthFraction * healthBarWidth), stepY);
 
-			hb.X += (int)offset.X;
-			hb.Y += (int)offset.Y;
+			healthRect.X += (int)offset.X;
+			healthRect.Y += (int)offset.Y;
 
-			spriteBatch.Draw(tGui, hb, warn, Color.Yellow);
+			spriteBatch.Draw(tGui, healthRect, healthSource, Color.Yellow);
 		}
 	}
 }

@@ -53,12 +53,11 @@ namespace AvatarWrestling
         public int AnimFrameLength { get { return animations[type].Length; } }
         public int CurrFrame {
             get {
-                var q = animTime * AnimationFPS;
-                return (int)MathHelper.Clamp((float)q, 0, AnimFrameLength - 1);
+                return (int)MathHelper.Clamp(animTime * AnimationFPS, 0, AnimFrameLength - 1);
             } 
         set
             {
-                animTime = ((float)value) / ((float)AnimationFPS);
+                animTime = (float)value / AnimationFPS;
             } }
         public int prevFrame = -1;
         public Vector3 Position { get { return animations[type][CurrFrame].position; } }
@@ -92,7 +91,6 @@ namespace AvatarWrestling
 
         public static void ReadCollisions(string file)
         {
-            int count = 0;
             bounds = new List<Rectangle>();
 
             var stream = TitleContainer.OpenStream(file);
@@ -113,7 +111,6 @@ namespace AvatarWrestling
                         arr[j] = int.Parse(vals[j]);
                     }
                     bounds.Add(new Rectangle(arr[0], arr[1], arr[2], arr[3]));
-                    count++;
                 }
             }
         }
@@ -135,17 +132,17 @@ namespace AvatarWrestling
                     List<Frame> frames=new List<Frame>();
                     try
                     {
-                DamageType damageInst=DamageType.None;
+                DamageType damageType=DamageType.None;
                 line = sr.ReadLine();
                 if (line == "") continue;
                 string[] tok0 = line.Split(',');
 
                 AnimationType type = (AnimationType)Enum.Parse(typeof(AnimationType), tok0[0]);
                 
-                if ((int)type >= (int)AnimationType.PUNCHES) { damageInst = DamageType.Punch; }
-                if ((int)type >= (int)AnimationType.KICKS) { damageInst = DamageType.Kick; }
-                if ((int)type >= (int)AnimationType.DROPS) { damageInst = DamageType.Drop; }
-                if ((int)type >= (int)AnimationType.Attack_CarryThrow) { damageInst = DamageType.Throw; }
+                if (type >= AnimationType.PUNCHES) { damageType = DamageType.Punch; }
+                if (type >= AnimationType.KICKS) { damageType = DamageType.Kick; }
+                if (type >= AnimationType.DROPS) { damageType = DamageType.Drop; }
+                if (type >= AnimationType.Attack_CarryThrow) { damageType = DamageType.Throw; }
 
                 tok0 = tok0[1].Split(new string[] { " = " }, StringSplitOptions.None);
                 offset = int.Parse(tok0[1]);
@@ -250,7 +247,7 @@ namespace AvatarWrestling
                 for (int i = 0; i < repeat; i++)
                 {
                     Frame f = new Frame();
-                    f.frameNum = frameidx; f.mayaFrameIdx = frameidx + offset;f.damageType = damageInst; f.hitArea = hitarea;
+                    f.frameNum = frameidx; f.mayaFrameIdx = frameidx + offset;f.damageType = damageType; f.hitArea = hitarea;
                     f.rotation = rotation; f.position = positionOff; f.sound = sound_;
                     frames.Add(f);
                 }
@@ -266,7 +263,7 @@ namespace AvatarWrestling
                     for (int i = 1; i < len; i++)
                     {
                         Frame f = new Frame();
-                        f.frameNum = frameidx+i; f.mayaFrameIdx = frameidx + i +offset; f.damageType = damageInst; f.hitArea = Rectangle.Empty;
+                        f.frameNum = frameidx+i; f.mayaFrameIdx = frameidx + i +offset; f.damageType = damageType; f.hitArea = Rectangle.Empty;
                         f.rotation = rotation;
                         frames.Add(f);
                     }
@@ -393,7 +390,7 @@ namespace AvatarWrestling
             
             prevFrame = CurrFrame;
 
-            if (_connected >= 0) _connected += (float)elapsedTime;
+            if (_connected >= 0) _connected += elapsedTime;
 
             animTime += elapsedTime;
             if (animTime < 0 && looping) animTime += AnimTimeLength;

@@ -73,7 +73,6 @@ namespace AvatarWrestling
 
         public void Render(Camera camera)
         {
-            GraphicsDevice device = Game1.Instance.GraphicsDevice;
             Matrix[] transforms = animationPlayer.GetSkinTransforms();
 
             foreach (ModelMesh mesh in ropeModel.Meshes)
@@ -88,7 +87,7 @@ namespace AvatarWrestling
                     effect.World = world;
                     effect.View = camera.view;
                     effect.Projection = camera.projection;
-                    effect.EnableDefaultLighting(); // Changed to default lighting, otherwise no light
+                    effect.EnableDefaultLighting(); // without default lighting the rope is unlit
                     effect.AmbientLightColor = Constants.regAmbientLightColor;
                     effect.SpecularColor = new Vector3(0.25f);
                     effect.SpecularPower = 16f;

@@ -54,9 +54,9 @@ namespace AvatarWrestling
 			attackSpeed = MathHelper.Lerp(MINSTATS.attackSpeed, MAXSTATS.attackSpeed, l);
 			walkSpeed = MathHelper.Lerp(MINSTATS.walkSpeed, MAXSTATS.walkSpeed, l);
 
-			getUpTime = MathHelper.Lerp(5f, 1f, MathHelper.Clamp((float)avatar.health / avatar.maxHealth, 0, 1));
+			getUpTime = MathHelper.Lerp(5f, 1f, MathHelper.Clamp(avatar.health / avatar.maxHealth, 0, 1));
 
-			float lHealth = (float)avatar.health / avatar.maxHealth;
+			float lHealth = avatar.health / avatar.maxHealth;
 			mashStrength_Grapple = MathHelper.Lerp(MINSTATS.mashStrength_Grapple, MAXSTATS.mashStrength_Grapple, lHealth);
 			mashStrength_Pinned = MathHelper.Lerp(MINSTATS.mashStrength_Pinned, MAXSTATS.mashStrength_Pinned, (float)Math.Pow(lHealth, .33));
 			mashStrength_Pinned = MathHelper.Clamp(mashStrength_Pinned, 0, MAXSTATS.mashStrength_Pinned);

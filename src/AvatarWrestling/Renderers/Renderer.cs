@@ -92,12 +92,9 @@ namespace AvatarWrestling.Renderers
             }
 
             {
-                Lifebar lifebar;
                 for (int i = 0; i < this.game.lifebars.Count; i++)
                 {
-                    lifebar = this.game.lifebars[i];
-
-                    lifebar.Render();
+                    this.game.lifebars[i].Render();
                 }
                 foreach (IDrawable drawable in this.game.drawables)
                     drawable.Render(this.SpriteBatch);

@@ -44,7 +44,6 @@ namespace AvatarWrestling.Renderers
             // two triangle-strip triangles cover it; texture coordinates run from 0 to 0.75 across
             // it.
             groundVertices = new VertexBuffer(GraphicsDevice, typeof(VertexPositionColorTexture), 4, BufferUsage.WriteOnly);
-            Color groundColor = Color.Red;
 
             groundVertices.SetData(new VertexPositionColorTexture[] 
                         {
@@ -132,7 +131,7 @@ namespace AvatarWrestling.Renderers
             groundEffect.Projection = projection;
             // shadowTarget must already hold this frame's silhouettes, which is why Render calls
             // DrawAvatarShadows first.
-            groundEffect.Shadow = (Texture2D)shadowTarget;
+            groundEffect.Shadow = shadowTarget;
             GraphicsDevice.SetVertexBuffer(groundVertices);
             groundEffect.BaseEffect.CurrentTechnique.Passes[0].Apply();
             GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
