@@ -125,7 +125,7 @@ namespace AvatarWrestling
             // AI_Attack is replaced by AI_Attack.
             if (!avatar.eliminated && !(this.state is AI_DownEnemy))
             {
-                bool gettingWeak = false;
+                bool startedDownEnemy = false;
 
                 Avatar downEnemy = avatar.nearby.downEnemy;
 
@@ -134,11 +134,11 @@ namespace AvatarWrestling
                     && downEnemy.state.onGround != null)
                 {
                     new AI_DownEnemy(this, downEnemy);
-                    gettingWeak = true;
+                    startedDownEnemy = true;
                 }
 
                 if (!(this.state is AI_Attack)    
-                    && !gettingWeak)
+                    && !startedDownEnemy)
                     new AI_Attack(this);
             }
 

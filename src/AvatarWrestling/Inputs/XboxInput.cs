@@ -54,15 +54,10 @@ namespace AvatarWrestling.Inputs
 
         public void Update(Input in_input)
         {
-            bool[] temp = new bool[ 12 ];
-            for (int i = 0; i < 12; i++)
-            {
-                temp[i] = buttons[i];
-            }
-            for (int i = 0; i < temp.Length; i++)
+            for (int i = 0; i < Input.END; i++)
             {
                 in_input.prevButtons[i] = in_input.buttons[i];
-                in_input.buttons[i] = temp[i];
+                in_input.buttons[i] = buttons[i];
             }
             in_input.L_Stick = L_Stick;
         }
@@ -78,9 +73,8 @@ namespace AvatarWrestling.Inputs
                 prevButtons[i] = buttons[i];
             }
             GamePadState state = GamePad.GetState(playerIndex, GamePadDeadZone.None);
-            KeyboardState ks = Keyboard.GetState();
 
-            bool useKeyboard = state.DPad.Up == ButtonState.Pressed || state.DPad.Down == ButtonState.Pressed ||
+            bool useDPad = state.DPad.Up == ButtonState.Pressed || state.DPad.Down == ButtonState.Pressed ||
                                 state.DPad.Left == ButtonState.Pressed || state.DPad.Right == ButtonState.Pressed;
 
             buttons[Input.UP] = state.DPad.Up == ButtonState.Pressed;
@@ -90,7 +84,7 @@ namespace AvatarWrestling.Inputs
 
             if (buttons[Input.UP] || buttons[Input.DOWN] || buttons[Input.LEFT] || buttons[Input.RIGHT])
             {
-                useKeyboard = true;
+                useDPad = true;
                 L_Stick = Vector2.Zero;
 
                 if (buttons[Input.LEFT])
@@ -121,7 +115,7 @@ namespace AvatarWrestling.Inputs
             buttons[Input.BACK] = state.Buttons.Back == ButtonState.Pressed;
             buttons[Input.START] = state.Buttons.Start == ButtonState.Pressed;
 
-            if (!useKeyboard)
+            if (!useDPad)
             {
                 Vector2 controller = state.ThumbSticks.Left * new Vector2(1,-1);
                 if (state.ThumbSticks.Left.X >= -tol && state.ThumbSticks.Left.X <= tol)
