@@ -75,7 +75,7 @@ namespace AvatarWrestling
 
         public override void Update()
         {
-            float zeroRot = 0f;
+            float walkAngle = 0f;
             Vector3 diff;
 
             // Partner mode walks toward the partner, and every other mode measures against
@@ -101,19 +101,19 @@ namespace AvatarWrestling
                 case State.Nothing:
                     return;
                 case State.Forward:
-                    zeroRot = 0f;
+                    walkAngle = 0f;
                     break;
                 case State.Backward:
-                    zeroRot = MathHelper.ToRadians(180f);
+                    walkAngle = MathHelper.ToRadians(180f);
                     break;
                 case State.Left:
-                    zeroRot = MathHelper.ToRadians(90f);
+                    walkAngle = MathHelper.ToRadians(90f);
                     break;
                 case State.Right:
-                    zeroRot = MathHelper.ToRadians(-90f);
+                    walkAngle = MathHelper.ToRadians(-90f);
                     break;
                 case State.Partner:
-                    zeroRot = 0f;
+                    walkAngle = 0f;
                     break;
             }
 
@@ -123,11 +123,11 @@ namespace AvatarWrestling
             // the target and Left/Right walk at right angles to it. Partner rotates by 0, which
             // leaves the direction unchanged.
             if(this.state != State.Forward)
-                v = Vector3.Transform(v, Matrix.CreateRotationY(zeroRot));
+                v = Vector3.Transform(v, Matrix.CreateRotationY(walkAngle));
             
             // Inside the stop zone (under 66 on X and under 32 on Z) the stick is zeroed and no
             // direction button is pressed.
-            if (Math.Abs(diff.X) < tol && Math.Abs(diff.Z) < 32f)
+            if (Math.Abs(diff.X) < tol && Math.Abs(diff.Z) < Mockup.Z_TOLERANCE)
             {
                 input.L_Stick = Vector2.Zero;
                 return;
@@ -316,7 +316,7 @@ namespace AvatarWrestling
             // This uses the same 66 by 32 box as AI_Walk. Inside it the AI presses LB plus the
             // direction button toward the enemy on X. The walk.Update call then zeroes the stick
             // but leaves these buttons set.
-            if (Math.Abs(diff.X) < tol && Math.Abs(diff.Z) < 32f)
+            if (Math.Abs(diff.X) < tol && Math.Abs(diff.Z) < Mockup.Z_TOLERANCE)
             {
                 input.buttons[Input.LB] = true;
                 if (diff.X < 0)

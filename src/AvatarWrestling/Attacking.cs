@@ -42,16 +42,16 @@ namespace AvatarWrestling
                 vel.X *= -0.5f;
                 vel.Y = 0;
 
-                Fall fallz = new Fall(this.Avatar);
-                fallz.useStartPos = true;
+                Fall fall = new Fall(this.Avatar);
+                fall.useStartPos = true;
 
                 this.Avatar.postInfo.SetVector(PostInfoVectorKey.Velocity, vel);
 
                 if (in_avatar.position.X < 0)
-                    Game.ropes[0].Play(RopeAnim.Vibrate);
+                    Game.ropes[(int)Position.Left].Play(RopeAnim.Vibrate);
 
                 if (in_avatar.position.X > 0)
-                    Game.ropes[2].Play(RopeAnim.Vibrate);                
+                    Game.ropes[(int)Position.Right].Play(RopeAnim.Vibrate);                
             }
         }
 
@@ -62,7 +62,7 @@ namespace AvatarWrestling
                 this.Avatar.postInfo.SetVector(PostInfoVectorKey.Position, this.Avatar.position + Vector3.Up * 30);
             }
 
-            timer += (float)Time.fixedDeltaTime;
+            timer += Time.fixedDeltaTime;
             if (this.Avatar.grounded)
             {
                 this.Avatar.position.Y = this.Avatar.GroundHeight;
@@ -150,7 +150,7 @@ namespace AvatarWrestling
         {
             if (connected.Count == 0)
             {
-                timer += (float)Time.fixedDeltaTime;
+                timer += Time.fixedDeltaTime;
 
                 this.Avatar.animation.CurrFrame = 0;
 
@@ -185,10 +185,10 @@ namespace AvatarWrestling
 
             float timeTilGround = Helpers.TimeTilGround(in_avatar.position.Y, other.GroundHeight, testVel, Constants.GRAVITY.Y);
 
-            Vector3 toPlay = dist * (dlen) / (timeTilGround) + Vector3.Up * testVel;
-            in_avatar.postInfo.SetVector(PostInfoVectorKey.Velocity, toPlay);
+            Vector3 jumpVelocity = dist * (dlen) / (timeTilGround) + Vector3.Up * testVel;
+            in_avatar.postInfo.SetVector(PostInfoVectorKey.Velocity, jumpVelocity);
 
-            this.Avatar.SetDirection((int)(Math.Sign(toPlay.X)));
+            this.Avatar.SetDirection(Math.Sign(jumpVelocity.X));
         }
 
         public override void ProcessHit(Avatar Avatar1, Avatar Avatar2)
@@ -196,26 +196,26 @@ namespace AvatarWrestling
             if (EventManager.TriggerHurt(this, Avatar1, Avatar2))
                 return;
 
-            Pain painz;
-            if ((int)Avatar2.AnimationType >= (int)AnimationType.CANNOT_BE_HIT)
+            Pain pain;
+            if (Avatar2.AnimationType >= AnimationType.CANNOT_BE_HIT)
             {
-                painz = new Fall(Avatar2).DoBounce();
+                pain = new Fall(Avatar2).DoBounce();
                 Avatar2.knockDownTime--;
-                painz.attacker = Avatar1;
-                painz.damageType = DamageType.None;
+                pain.attacker = Avatar1;
+                pain.damageType = DamageType.None;
             }
             else
             {
                 bool faceTorward = !Avatar2.FacingTorward(Avatar1);
 
                 Avatar2.hitStun = 0;
-                painz = new Fall(Avatar2);
-                painz.SetScaledVelocity(velocity / 2 + Vector3.Right * Avatar1.Direction * 50 + Vector3.Up * 150);
+                pain = new Fall(Avatar2);
+                pain.SetScaledVelocity(velocity / 2 + Vector3.Right * Avatar1.Direction * 50 + Vector3.Up * 150);
 
                 if (faceTorward)
-                    painz.SetAnimation(AnimationType.FallForward);
+                    pain.SetAnimation(AnimationType.FallForward);
                 else
-                    painz.SetAnimation(AnimationType.Fall);
+                    pain.SetAnimation(AnimationType.Fall);
             }
 
             float dmg = Avatar1.outOfRing ? Constants.DMG_TURNBUCKLE_OUTRING : Constants.DMG_TURNBUCKLE_RING;
@@ -235,8 +235,6 @@ namespace AvatarWrestling
 
         public override void PostProcess()
         {
-            int animFrameLength = this.Avatar.animation.AnimFrameLength;
-
             if (this.Avatar.animation.CurrFrame >= 4)
             {
                 if (!start)
@@ -258,11 +256,11 @@ namespace AvatarWrestling
 
                             if (av.stompable && dist.Length() < 100)
                             {
-                                Attacking othez = this.Avatar.state.attack;
-                                if (othez != null && othez.connected.Count == 0)
+                                Attacking attack = this.Avatar.state.attack;
+                                if (attack != null && attack.connected.Count == 0)
                                 {
-                                    othez.connected.Add(av);
-                                    othez.ProcessHit(this.Avatar, av);
+                                    attack.connected.Add(av);
+                                    attack.ProcessHit(this.Avatar, av);
                                     velocity = Vector3.Zero;
                                 }
                             }
@@ -319,7 +317,7 @@ namespace AvatarWrestling
             float timeTilGround = Helpers.TimeTilGround(in_avatar.position.Y + 50, other.GroundHeight, testVel, Constants.GRAVITY.Y);
             vel = dist * (dlen) / (timeTilGround) + Vector3.Up * testVel;
 
-            this.Avatar.SetDirection((int)(Math.Sign(vel.X)));
+            this.Avatar.SetDirection(Math.Sign(vel.X));
         }
 
         public override void ProcessHit(Avatar Avatar1, Avatar Avatar2)
@@ -327,37 +325,37 @@ namespace AvatarWrestling
             if (EventManager.TriggerHurt(this, Avatar1, Avatar2))
                 return;
 
-            Pain painz;
-            if ((int)Avatar2.AnimationType >= (int)AnimationType.CANNOT_BE_HIT)
+            Pain pain;
+            if (Avatar2.AnimationType >= AnimationType.CANNOT_BE_HIT)
             {
-                painz = new Fall(Avatar2).DoBounce();
+                pain = new Fall(Avatar2).DoBounce();
                 Avatar2.knockDownTime--;
-                painz.attacker = Avatar1;
+                pain.attacker = Avatar1;
             }
             else
             {
                 bool faceTorward = !Avatar2.FacingTorward(Avatar1);
 
                 Avatar2.hitStun = 0;
-                painz = new Fall(Avatar2);
-                painz.SetScaledVelocity(velocity / 2 + Vector3.Right * Avatar1.Direction * 50 + Vector3.Up * 150);
+                pain = new Fall(Avatar2);
+                pain.SetScaledVelocity(velocity / 2 + Vector3.Right * Avatar1.Direction * 50 + Vector3.Up * 150);
 
                 if (faceTorward)
-                    painz.SetAnimation(AnimationType.FallForward);
+                    pain.SetAnimation(AnimationType.FallForward);
                 else
-                    painz.SetAnimation(AnimationType.Fall);
+                    pain.SetAnimation(AnimationType.Fall);
             }
 
             if (fromTurnBuckle)
             {
                 float dmg = Avatar1.outOfRing ? Constants.DMG_TURNBUCKLE_OUTRING : Constants.DMG_TURNBUCKLE_RING;
                 Avatar1.outDamage += dmg;
-                painz.damageType = DamageType.None;
+                pain.damageType = DamageType.None;
                 Avatar2.postInfo.SetValue(PostInfoValueKey.Damage, dmg);
             }
             else
             {
-                painz.damageType = DamageType.Drop;
+                pain.damageType = DamageType.Drop;
             }
         }
 
@@ -396,11 +394,11 @@ namespace AvatarWrestling
 
                         if (av.stompable && dist.Length() < 100)
                         {
-                            Attacking othez = this.Avatar.state.attack;
-                            if (othez != null && othez.connected.Count == 0)
+                            Attacking attack = this.Avatar.state.attack;
+                            if (attack != null && attack.connected.Count == 0)
                             {
-                                othez.connected.Add(av);
-                                othez.ProcessHit(this.Avatar, av);
+                                attack.connected.Add(av);
+                                attack.ProcessHit(this.Avatar, av);
                                 SetScaledVelocity(Vector3.Zero);
                                 this.Avatar.animation.CurrFrame = animFrameLength - 5;
                             }
@@ -431,7 +429,7 @@ namespace AvatarWrestling
             SetAnimation(AnimationType.Attack_Punch1);
 
             hitType = HitType.KnockDown;
-            SetScaledVelocity(Vector3.UnitX * (float)in_avatar.Direction * 300);
+            SetScaledVelocity(Vector3.UnitX * in_avatar.Direction * 300);
         }
     }
 
@@ -539,7 +537,7 @@ namespace AvatarWrestling
         {
             this.Avatar.ignoreGravity = true;
 
-            float dec = 12 * (float)Time.fixedDeltaTime;
+            float dec = 12 * Time.fixedDeltaTime;
             if (Math.Abs(velocity.X) > dec)
             {
                 velocityX -= Math.Sign(velocity.X) * dec;

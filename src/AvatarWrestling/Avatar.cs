@@ -258,11 +258,11 @@ namespace AvatarWrestling
             if (in_av != this || this.Player is AIPlayer)
                 return;
 
-            AIPlayer temp = new AIPlayer(this.Player);
-            temp.SetAvatar(in_av);
+            AIPlayer aiPlayer = new AIPlayer(this.Player);
+            aiPlayer.SetAvatar(in_av);
 
-            game.players[playerNum] = temp;
-            new AI_LeaveRing(temp);
+            game.players[playerNum] = aiPlayer;
+            new AI_LeaveRing(aiPlayer);
         }
 
         public void PlayAnimation(AnimationType type)
@@ -326,22 +326,21 @@ namespace AvatarWrestling
         {
             EventManager.TriggerDamage(this);
 
-            float temp = in_attacker.stats[in_type];
-            this.health = MathHelper.Clamp(this.health - temp, 0, 999);
-            game.popups.Add(new Popup_HP() { spriteBatch = game.SpriteBatch, position = position + Vector3.Up * 50, velocity = Vector3.Up * 30, text = temp.ToString() });
-            damage += temp;
+            float dmg = in_attacker.stats[in_type];
+            this.health = MathHelper.Clamp(this.health - dmg, 0, 999);
+            game.popups.Add(new Popup_HP() { spriteBatch = game.SpriteBatch, position = position + Vector3.Up * 50, velocity = Vector3.Up * 30, text = dmg.ToString() });
+            damage += dmg;
             AudioManager.Play(Sounds.Hit);
-            in_attacker.outDamage += temp;
+            in_attacker.outDamage += dmg;
         }
 
         public void TakeDamage(float in_dmg)
         {
             EventManager.TriggerDamage(this);
 
-            float temp = in_dmg;
-            this.health = MathHelper.Clamp(this.health - temp, 0, 999);
-            game.popups.Add(new Popup_HP() { spriteBatch = game.SpriteBatch, position = position + Vector3.Up * 50, velocity = Vector3.Up * 30, text = temp.ToString() });
-            damage += temp;
+            this.health = MathHelper.Clamp(this.health - in_dmg, 0, 999);
+            game.popups.Add(new Popup_HP() { spriteBatch = game.SpriteBatch, position = position + Vector3.Up * 50, velocity = Vector3.Up * 30, text = in_dmg.ToString() });
+            damage += in_dmg;
             AudioManager.Play(Sounds.Hit);
         }
 
@@ -349,7 +348,7 @@ namespace AvatarWrestling
         {
             if (eliminated)
             {
-                elimCounter += 60.0f * Time.fixedDeltaTime;
+                elimCounter += Constants.FPS * Time.fixedDeltaTime;
             }
             this.Player.inputDevice.Update(_input);
            
@@ -392,25 +391,25 @@ namespace AvatarWrestling
                 {
                     grounded = true;
                     position.Y = GroundHeight;
-                    Vector3 temp = velocity;
-                    temp.Y = 0;
-                    float frictionalForce = temp.Length();
+                    Vector3 groundVelocity = velocity;
+                    groundVelocity.Y = 0;
+                    float frictionalForce = groundVelocity.Length();
                     if (frictionalForce < Constants.GROUNDFRICTION)
-                        temp = Vector3.Zero;
+                        groundVelocity = Vector3.Zero;
                     else
                     {
-                        temp.Normalize();
-                        temp *= (frictionalForce - Constants.GROUNDFRICTION);
+                        groundVelocity.Normalize();
+                        groundVelocity *= (frictionalForce - Constants.GROUNDFRICTION);
                     }
-                    velocity = temp;
+                    velocity = groundVelocity;
                 }
             }
 
             bounds.Clear();
-            Rectangle temp2 = FlipRectY(this.HitArea);
-            bounds.Add(new BoundingBox(new Vector3(temp2.X, temp2.Y - temp2.Height, this.position.Z - 32), new Vector3(temp2.X + temp2.Width, temp2.Y, this.position.Z + 32)));
-            temp2 = FlipRectY(this.CollisionRect);
-            bounds.Add(new BoundingBox(new Vector3(temp2.X, temp2.Y - temp2.Height, this.position.Z - 32), new Vector3(temp2.X + temp2.Width, temp2.Y, this.position.Z + 32)));
+            Rectangle rect = FlipRectY(this.HitArea);
+            bounds.Add(new BoundingBox(new Vector3(rect.X, rect.Y - rect.Height, this.position.Z - 32), new Vector3(rect.X + rect.Width, rect.Y, this.position.Z + 32)));
+            rect = FlipRectY(this.CollisionRect);
+            bounds.Add(new BoundingBox(new Vector3(rect.X, rect.Y - rect.Height, this.position.Z - 32), new Vector3(rect.X + rect.Width, rect.Y, this.position.Z + 32)));
            
             if (bouncing)
             {

@@ -34,10 +34,8 @@ namespace AvatarWrestling
                 meter -= FALLOFF * Time.fixedDeltaTime;
             }
 
-            // Mash with any direction. Forward/backward are in our screen
-            // space, so depending on our direction they could be left or
-            // right in the local/animation space.
-            for (int button = 4; button <= 7; button++)
+            // Mash with any face button.
+            for (int button = Input.A; button <= Input.Y; button++)
             {
                 if (avatar.Input.NewPress(button))
                     meter += perPush;

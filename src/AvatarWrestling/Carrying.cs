@@ -43,7 +43,7 @@ namespace AvatarWrestling
         {
             var speed = Avatar.WALKSPEED;
 
-            var backMod = Avatar.WALKSPEED * 1.33f;
+            var depthSpeed = Avatar.WALKSPEED * 1.33f;
 
             walkVelocity = Vector3.Zero;
             moving = a1.Input.L_Stick.Length() > 0;
@@ -55,7 +55,7 @@ namespace AvatarWrestling
                 Vector2 d = lStick;
                 walkVelocity.X = d.X * speed;
                 walkVelocity.Y = 0;
-                walkVelocity.Z = d.Y * backMod;
+                walkVelocity.Z = d.Y * depthSpeed;
                 if(!(a1.Player is AIPlayer))walkVelocity = Vector3.Transform(walkVelocity, Matrix.CreateRotationY(Game.camera.changeX));
             }
             float angle = (float)Math.PI / 8;
@@ -102,7 +102,7 @@ namespace AvatarWrestling
             f.useStartPos = true;
             throwState = ThrowState.Thrown;
 
-            var pn = new PlayAnim(a1,typeof(Normal));
+            new PlayAnim(a1,typeof(Normal));
         }
         public override void PreProcess()
         {
@@ -142,15 +142,15 @@ namespace AvatarWrestling
         void DropAvatar(WrestleState in_senderState, Avatar in_avatar)
         {
             if (in_avatar != a1) return;
-            var d0 = a2.Direction;
-            if (a2.Input[2]) d0 = -1;
-            if (a2.Input[3]) d0 = 1;
+            var escapeDir = a2.Direction;
+            if (a2.Input[Input.LEFT]) escapeDir = -1;
+            if (a2.Input[Input.RIGHT]) escapeDir = 1;
             var p=new PlayAnim(a2, AnimationType.EscapeCarry, typeof(Normal));
 
             a2.ignoreGravity = false;
 
 
-            p.SetScaledVelocity(new Vector3(125 * d0, 100, 0));
+            p.SetScaledVelocity(new Vector3(125 * escapeDir, 100, 0));
         }
 
         public override void PostProcess()
@@ -174,8 +174,8 @@ namespace AvatarWrestling
 
             avatar.animation.animSpeed = ((moving) ? lStick.Length() : 1) * avatar.stats.walkSpeed;
 
-            if (avatar.Input[2]) avatar.SetDirection(-1);
-            if (avatar.Input[3]) avatar.SetDirection(1);
+            if (avatar.Input[Input.LEFT]) avatar.SetDirection(-1);
+            if (avatar.Input[Input.RIGHT]) avatar.SetDirection(1);
             if (a2 != null)
             {
                 a2.ignoreGravity = true;
@@ -183,7 +183,6 @@ namespace AvatarWrestling
                 a2.SetDirection(avatar.Direction);
             }
 
-            var n=avatar.nearby.closest;
             int dir=0;
             if (lStick.X < 0) dir=-1; else if(lStick.X>0)dir=1;
             if (!moving)

@@ -11,7 +11,7 @@ namespace AvatarWrestling
 
         public static int MAXPLAYERS = 4;
 
-        public static TimeSpan FRAMETIME = TimeSpan.FromSeconds(1.0 / 60.0);
+        public static TimeSpan FRAMETIME = TimeSpan.FromSeconds(1.0 / FPS);
 
         public static Vector2 SHADOW_OFFSET = new Vector2(4, 4);
 

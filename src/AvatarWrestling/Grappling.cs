@@ -152,11 +152,11 @@ namespace AvatarWrestling
             if(winner.NewPunch || winner.NewGrab) whip = false;
             if (winner.NewKick || winner.NewRun) whip = true;
 
-            int lFlip = winner.Direction == 1 ? 2 : 3;
-            int rFlip = winner.Direction == -1 ? 2 : 3;
+            int awayButton = winner.Direction == 1 ? Input.LEFT : Input.RIGHT;
+            int towardButton = winner.Direction == -1 ? Input.LEFT : Input.RIGHT;
 
-            if (loser.Input.NewPress(4) || loser.Input.NewPress(5) 
-                || loser.Input.NewPress(6) || loser.Input.NewPress(7))
+            if (loser.Input.NewPress(Input.A) || loser.Input.NewPress(Input.B) 
+                || loser.Input.NewPress(Input.X) || loser.Input.NewPress(Input.Y))
             {
                 tryCounter = true;
             }
@@ -164,18 +164,18 @@ namespace AvatarWrestling
             // if direction not yet pressed, check winner input
             if (dirPressed == -1)
             {
-                if (winner.Input.NewPress(4) || winner.Input.NewPress(5)
-                    || winner.Input.NewPress(6) || winner.Input.NewPress(7))
+                if (winner.Input.NewPress(Input.A) || winner.Input.NewPress(Input.B)
+                    || winner.Input.NewPress(Input.X) || winner.Input.NewPress(Input.Y))
                 {
                     dirPressed = MyRandom.Next(4);
                 }
             }
             else // keep determining direction pressed
             {
-                if (winner.Input[rFlip]) dirPressed = 0;
-                if (winner.Input[lFlip]) dirPressed = 1;
-                if (winner.Input[0]) dirPressed = 2;
-                if (winner.Input[1]) dirPressed = 3;
+                if (winner.Input[towardButton]) dirPressed = 0;
+                if (winner.Input[awayButton]) dirPressed = 1;
+                if (winner.Input[Input.UP]) dirPressed = 2;
+                if (winner.Input[Input.DOWN]) dirPressed = 3;
             }
 
             // add the throw when it's time
@@ -223,16 +223,16 @@ namespace AvatarWrestling
                                 switch (dirPressed)
                                 {
                                     case 0:
-                                        regThrowType = a.stateDefs.regularThrow;
+                                        regThrowType = a.stateDefs.towardThrow;
                                         break;
                                     case 1:
-                                        regThrowType = a.stateDefs.regularThrow2;
+                                        regThrowType = a.stateDefs.awayThrow;
                                         break;
                                     case 2:
-                                        regThrowType = a.stateDefs.regularThrow1;
+                                        regThrowType = a.stateDefs.upThrow;
                                         break;
                                     case 3:
-                                        regThrowType = a.stateDefs.regularThrow3;
+                                        regThrowType = a.stateDefs.downThrow;
                                         break;
                                 }
                                 CreateState(regThrowType, a, a_other);

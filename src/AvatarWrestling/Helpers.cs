@@ -61,9 +61,9 @@ namespace AvatarWrestling
             float cnt = 0;
             while (in_height > in_ground || in_velY > 0)
             {
-                in_height += (float)Time.fixedDeltaTime * in_velY;
-                in_velY += (float)Time.fixedDeltaTime * in_gravY;
-                cnt += (float)Time.fixedDeltaTime;
+                in_height += Time.fixedDeltaTime * in_velY;
+                in_velY += Time.fixedDeltaTime * in_gravY;
+                cnt += Time.fixedDeltaTime;
             }
             return cnt;
         }

@@ -241,14 +241,14 @@ namespace AvatarWrestling
 		{
 			if(!track)
 				return;
-			int[] avifetchCounts = new int[avatars.Count];
+			int[] stateCounts = new int[avatars.Count];
 			foreach(WrestleState state in states)
 			{
 				if(!state.finished)
 				{
 					foreach(int idx in state.Avatars())
 					{
-						if(idx >= 0) avifetchCounts[idx]++;
+						if(idx >= 0) stateCounts[idx]++;
 					}
 				}
 			}
@@ -258,17 +258,17 @@ namespace AvatarWrestling
 				{
 					foreach(int idx in state.Avatars())
 					{
-						if(idx >= 0) avifetchCounts[idx]++;
+						if(idx >= 0) stateCounts[idx]++;
 					}
 				}
 			}
-			for(int i = 0; i < avifetchCounts.Length; i++)
+			for(int i = 0; i < stateCounts.Length; i++)
 			{
-				if(avifetchCounts[i] == 0)
+				if(stateCounts[i] == 0)
 				{
 					throw new Exception("Avatar " + i + " has no state!");
 				}
-				else if(avifetchCounts[i] > 1)
+				else if(stateCounts[i] > 1)
 				{
 					throw new Exception("Avatar " + i + " has too many states!");
 				}

@@ -71,19 +71,19 @@ namespace AvatarWrestling
 			{
 				if(av.team == avatar.team)
 					continue;
-				bool justChill = false;
+				bool grounded = false;
 				if(av.state.onGround != null)
 				{
-					justChill = true;
+					grounded = true;
 				}
 				if(av.state.pin != null)
 				{
 					if(av.playerNum == av.state.pin.avatarNums[0])
 					{
-						justChill = true;
+						grounded = true;
 					}
 				}
-				if(justChill)
+				if(grounded)
 				{
 					if(Vector3.Distance(avatar.position, av.position) < 65)
 					{
@@ -96,7 +96,7 @@ namespace AvatarWrestling
 
 		public Avatar ClosestEnemy(int avIdx, List<Avatar> avatars)
 		{
-			Avatar avi = avatars[avIdx];
+			Avatar me = avatars[avIdx];
 
 			float dist = -1;
 			int closestIdx = -1;
@@ -105,16 +105,16 @@ namespace AvatarWrestling
 				Avatar av = avatars[i];
 				if(av.AnimationType >= AnimationType.CANNOT_BE_HIT)
 					continue;
-				if(av == avi)
+				if(av == me)
 					continue;
 				if(av.eliminated)
 					continue;
-				if(av.team == avi.team)
+				if(av.team == me.team)
 				{
 					partner = av;
 					continue;
 				}
-				float myDist = Vector3.Distance(av.position, avi.position);
+				float myDist = Vector3.Distance(av.position, me.position);
 				if(av.state.waitTag != null)
 				{
 					continue;
@@ -122,7 +122,7 @@ namespace AvatarWrestling
 				if(myDist < dist || closestIdx == -1)
 				{
 					closestIdx = i;
-					dist = Vector3.Distance(av.position, avi.position);
+					dist = Vector3.Distance(av.position, me.position);
 				}
 			}
 			if(closestIdx < 0)
@@ -134,21 +134,21 @@ namespace AvatarWrestling
 
 		public Avatar ClosestAvatar(int avIdx, List<Avatar> avatars)
 		{
-			Avatar avi = avatars[avIdx];
+			Avatar me = avatars[avIdx];
 
 			float dist = -1;
 			int closestIdx = -1;
 			for(int i = 0; i < avatars.Count; i++)
 			{
 				Avatar av = avatars[i];
-				if(av == avi)
+				if(av == me)
 					continue;
-				if(av.team == avi.team)
+				if(av.team == me.team)
 				{
 					partner = av;
 					continue;
 				}
-				float myDist = Vector3.Distance(av.position, avi.position);
+				float myDist = Vector3.Distance(av.position, me.position);
 				if(av.state.waitTag != null)
 				{
 					continue;
@@ -156,7 +156,7 @@ namespace AvatarWrestling
 				if(myDist < dist || closestIdx == -1)
 				{
 					closestIdx = i;
-					dist = Vector3.Distance(av.position, avi.position);
+					dist = Vector3.Distance(av.position, me.position);
 				}
 			}
 			return closestIdx < 0 ? null : avatars[closestIdx];
@@ -165,17 +165,17 @@ namespace AvatarWrestling
 		public List<Avatar> ClosestAvatars(int avIdx)
 		{
 			Avatar me = game.avatars[avIdx];
-			List<Avatar> tmp = new List<Avatar>(game.avatars);
-			List<Avatar> closest = new List<Avatar>();
-			while(tmp.Count > 1)
+			List<Avatar> remaining = new List<Avatar>(game.avatars);
+			List<Avatar> byDistance = new List<Avatar>();
+			while(remaining.Count > 1)
 			{
-				Avatar av = ClosestAvatar(tmp.IndexOf(me), tmp);
+				Avatar av = ClosestAvatar(remaining.IndexOf(me), remaining);
 				if(av == null)
 					break;
-				closest.Add(av);
-				tmp.Remove(av);
+				byDistance.Add(av);
+				remaining.Remove(av);
 			}
-			return closest;
+			return byDistance;
 		}
 
 		public void Update()

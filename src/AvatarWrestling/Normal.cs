@@ -40,7 +40,7 @@ namespace AvatarWrestling
             walkVelocity = Vector3.Zero;
 
             float WALKSPEED = Avatar.WALKSPEED;
-            float RUNSPEED = Avatar.WALKSPEED * 1.33f;
+            float depthSpeed = Avatar.WALKSPEED * 1.33f;
 
             moving = this.Avatar.Input.L_Stick.Length() > 0.0f;
             lStick = Vector2.SmoothStep(lStick, this.Avatar.Input.L_Stick, 0.33f);
@@ -53,27 +53,27 @@ namespace AvatarWrestling
                 Vector2 L = lStick;
                 walkVelocity.X = L.X * WALKSPEED;
                 walkVelocity.Y = 0;
-                walkVelocity.Z = L.Y * RUNSPEED;
+                walkVelocity.Z = L.Y * depthSpeed;
 
                 if (!(this.Avatar.Player is AIPlayer))
                     walkVelocity = Vector3.Transform(walkVelocity, Matrix.CreateRotationY(Game.camera.changeX));
             }
 
-            float NORMMAX = (float)(Math.PI / 8);
+            float leanAngle = (float)(Math.PI / 8);
 
             if (walkVelocity.Z > 0)
             {
                 if (this.Avatar.Direction == 1)
-                    this.Avatar.rotationOffset.Y = -NORMMAX;
+                    this.Avatar.rotationOffset.Y = -leanAngle;
                 else
-                    this.Avatar.rotationOffset.Y = NORMMAX;
+                    this.Avatar.rotationOffset.Y = leanAngle;
             }
             else if (walkVelocity.Z < 0)
             {
                 if (this.Avatar.Direction == 1)
-                    this.Avatar.rotationOffset.Y = NORMMAX;
+                    this.Avatar.rotationOffset.Y = leanAngle;
                 else
-                    this.Avatar.rotationOffset.Y = -NORMMAX;
+                    this.Avatar.rotationOffset.Y = -leanAngle;
             }
             else
                 this.Avatar.rotationOffset.Y = 0;
@@ -239,13 +239,13 @@ namespace AvatarWrestling
         {
             Vector3 direction = Vector3.Zero;
 
-            if (this.Avatar.Input[(int)Direction.Right] && this.Avatar.position.X == -325 && walkVelocity.X > 0)
+            if (this.Avatar.Input[(int)Direction.Right] && this.Avatar.position.X == -Mockup.OUT_RINGSIZE_WALK_X && walkVelocity.X > 0)
                 direction = Vector3.Left;
-            if (this.Avatar.Input[(int)Direction.Left] && this.Avatar.position.X == 325 && walkVelocity.X < 0)
+            if (this.Avatar.Input[(int)Direction.Left] && this.Avatar.position.X == Mockup.OUT_RINGSIZE_WALK_X && walkVelocity.X < 0)
                 direction = Vector3.Right;
-            if (this.Avatar.Input[(int)Direction.Forward] && this.Avatar.position.Z == -342 && walkVelocity.Z > 0)
+            if (this.Avatar.Input[(int)Direction.Forward] && this.Avatar.position.Z == -Mockup.OUT_RINGSIZE_WALK_Z && walkVelocity.Z > 0)
                 direction = Vector3.Forward;
-            if (this.Avatar.Input[(int)Direction.Back] && this.Avatar.position.Z == 342 && walkVelocity.Z < 0)
+            if (this.Avatar.Input[(int)Direction.Back] && this.Avatar.position.Z == Mockup.OUT_RINGSIZE_WALK_Z && walkVelocity.Z < 0)
                 direction = Vector3.Backward;
 
             if (direction != Vector3.Zero)
@@ -265,20 +265,20 @@ namespace AvatarWrestling
         }
         private void InRingLogic()
         {
-            bool isNearCorner = (this.Avatar.position.Z <= -250 && Math.Abs(this.Avatar.position.X) >= 240)
-                             || this.Avatar.position.Z >= 250 && Math.Abs(this.Avatar.position.X) >= 240;
+            bool isNearCorner = (this.Avatar.position.Z <= -Mockup.RINGSIZE_WALK && Math.Abs(this.Avatar.position.X) >= 240)
+                             || this.Avatar.position.Z >= Mockup.RINGSIZE_WALK && Math.Abs(this.Avatar.position.X) >= 240;
 
             Vector3 direction = Vector3.Zero;
 
             if (Game.canLeaveRing)
             {
-                if (this.Avatar.Input[(int)Direction.Left] && this.Avatar.position.X == -250 && walkVelocity.X < 0)
+                if (this.Avatar.Input[(int)Direction.Left] && this.Avatar.position.X == -Mockup.RINGSIZE_WALK && walkVelocity.X < 0)
                     direction = Vector3.Left;
-                if (this.Avatar.Input[(int)Direction.Right] && this.Avatar.position.X == 250 && walkVelocity.X > 0)
+                if (this.Avatar.Input[(int)Direction.Right] && this.Avatar.position.X == Mockup.RINGSIZE_WALK && walkVelocity.X > 0)
                     direction = Vector3.Right;
-                if (this.Avatar.Input[(int)Direction.Back] && this.Avatar.position.Z == -250 && walkVelocity.Z < 0)
+                if (this.Avatar.Input[(int)Direction.Back] && this.Avatar.position.Z == -Mockup.RINGSIZE_WALK && walkVelocity.Z < 0)
                     direction = Vector3.Forward;
-                if (this.Avatar.Input[(int)Direction.Forward] && this.Avatar.position.Z == 250 && walkVelocity.Z > 0)
+                if (this.Avatar.Input[(int)Direction.Forward] && this.Avatar.position.Z == Mockup.RINGSIZE_WALK && walkVelocity.Z > 0)
                     direction = Vector3.Backward;
             }
 

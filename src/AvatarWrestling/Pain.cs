@@ -34,7 +34,7 @@ namespace AvatarWrestling
         }
         public override void PostProcess()
         {
-            if (this.justAdded && this.attacker != null && (int)damageType > -1)
+            if (this.justAdded && this.attacker != null && damageType > DamageType.None)
             {
                 Avatar.TakeDamage(this.attacker, damageType);
                 damageType = DamageType.None;
@@ -190,7 +190,7 @@ namespace AvatarWrestling
                         {
                             Vector3 dist = Mockup.Distance(Avatar1, Avatar2);
 
-                            if (dist.Z > 32)
+                            if (dist.Z > Mockup.Z_TOLERANCE)
                                 continue;
 
                             Rectangle intersect = Rectangle.Intersect(Avatar1.HitArea, Avatar2.CollisionRect);
@@ -199,7 +199,6 @@ namespace AvatarWrestling
                             if (notEmptyVolume)
                             {
                                 Vector3 pos3 = new Vector3(intersect.Center.X, intersect.Center.Y, (Avatar1.position.Z + Avatar2.position.Z) / 2);
-                                var attack = Avatar1.state.attack;
 
                                 Game.popups.Add(new Popup_HitSpark
                                 {
@@ -220,7 +219,6 @@ namespace AvatarWrestling
         public void ProcessHit(Avatar Avatar1, Avatar Avatar2)
         {
             bool backTorward = !Avatar2.FacingTorward(Avatar1);
-            bool inCarry = Avatar2.state is Carrying;
 
             Avatar2.hitStun = 0;
             var state = new Fall(Avatar2);

@@ -46,7 +46,7 @@ namespace AvatarWrestling
             if (in_avatar == avatars[1])
             {
 
-                var n = new PlayAnim(avatars[0],typeof(Normal));
+                new PlayAnim(avatars[0],typeof(Normal));
             }
         }
 

@@ -33,15 +33,15 @@ namespace AvatarWrestling
             Instance = this;
             this.pin = this;
 
-            float timeInAir = 100f * Constants.GRAVITY_SCALE;
+            float jumpVelY = 100f * Constants.GRAVITY_SCALE;
 
             Vector3 pos = in_a1.position + Vector3.Up * 15f;
-            float ttg = Helpers.TimeTilGround(pos.Y,  in_a1.GroundHeight, timeInAir, Constants.GRAVITY.Y);
+            float timeTilGround = Helpers.TimeTilGround(pos.Y,  in_a1.GroundHeight, jumpVelY, Constants.GRAVITY.Y);
 
             in_a1.postInfo.SetVector(PostInfoVectorKey.Position, pos);
 
             in_a1.postInfo.SetVector(PostInfoVectorKey.Velocity,
-                    ((in_a2.position - in_a1.position) / ttg) + Vector3.Up * timeInAir);
+                    ((in_a2.position - in_a1.position) / timeTilGround) + Vector3.Up * jumpVelY);
 
             // event handling
             EventManager.OnInterrupt += Interrupted;
@@ -176,9 +176,9 @@ namespace AvatarWrestling
                                 a.position.Y = a.GroundHeight;
                                 if (!landed)
                                 {
-                                    foreach (Avatar a2_ in Game.avatars)
+                                    foreach (Avatar av in Game.avatars)
                                     {
-                                        a2_.Bounce();
+                                        av.Bounce();
                                     }
                                     SetAnimation(AnimationType.Pinned, 1);
                                 }
@@ -198,7 +198,7 @@ namespace AvatarWrestling
                                 if (oldTimer != (int)pinTimer)
                                 {
                                     Sounds sfx = (Sounds)((int)Sounds.Count_1 + ((int)pinTimer - 1));
-                                    if ((int)sfx > (int)Sounds.Count_3)
+                                    if (sfx > Sounds.Count_3)
                                     {
                                         sfx = Sounds.Count_3;
                                     }

@@ -92,28 +92,27 @@ namespace AvatarWrestling
         public void ProcessHit(Avatar Avatar1, Avatar Avatar2)
         {
             bool backTorward = !Avatar2.FacingTorward(Avatar1);
-            bool inCarry = Avatar2.state is Carrying;
             var tempVelocity = velocity;
 
-            Pain Avatar1NewState = new Fall(Avatar1);
+            Pain fall = new Fall(Avatar1);
 
-            Avatar1NewState.SetScaledVelocity(new Vector3(-tempVelocity.X / 2, 150, 0)); 
+            fall.SetScaledVelocity(new Vector3(-tempVelocity.X / 2, 150, 0)); 
             Avatar1.hitStun = 0;
-            Avatar1NewState.SetAnimation(AnimationType.Fall);
-            Avatar1NewState.attacker = Avatar2;
-            Avatar1NewState.damageType = DamageType.Kick;
+            fall.SetAnimation(AnimationType.Fall);
+            fall.attacker = Avatar2;
+            fall.damageType = DamageType.Kick;
 
             Avatar2.hitStun = 0;
-            Avatar1NewState = new Fall(Avatar2);
-            Avatar1NewState.SetScaledVelocity(new Vector3(tempVelocity.X / 2, 150, 0));
+            fall = new Fall(Avatar2);
+            fall.SetScaledVelocity(new Vector3(tempVelocity.X / 2, 150, 0));
 
             if (backTorward)
-                Avatar1NewState.SetAnimation(AnimationType.FallForward);
+                fall.SetAnimation(AnimationType.FallForward);
             else
-                Avatar1NewState.SetAnimation(AnimationType.Hit_High_L);
+                fall.SetAnimation(AnimationType.Hit_High_L);
 
-            Avatar1NewState.attacker = Avatar1;
-            Avatar1NewState.damageType = DamageType.Kick;
+            fall.attacker = Avatar1;
+            fall.damageType = DamageType.Kick;
         }
         public void DetectHits(Rectangle in_hitArea)
         {
@@ -132,7 +131,7 @@ namespace AvatarWrestling
                         {
                             Vector3 dist = Mockup.Distance(Avatar1, Avatar2);
 
-                            if (dist.Z > 32)
+                            if (dist.Z > Mockup.Z_TOLERANCE)
                                 continue;
 
                             Rectangle intersect = Rectangle.Intersect(in_hitArea, Avatar2.CollisionRect);
@@ -141,7 +140,6 @@ namespace AvatarWrestling
                             if (notEmptyVolume)
                             {
                                 Vector3 pos3 = new Vector3(intersect.Center.X, intersect.Center.Y, (Avatar1.position.Z + Avatar2.position.Z) / 2);
-                                var attack = Avatar1.state.attack;
 
                                 if (notColliding)
                                 {
@@ -188,7 +186,7 @@ namespace AvatarWrestling
                         CreateState(Avatar.stateDefs.runKick, this.Avatar);
                     }
 
-                    if (((Avatar.NewPress(2) && Avatar.Direction == 1)) || ((Avatar.NewPress(3) && Avatar.Direction == -1)))
+                    if (((Avatar.NewPress(Input.LEFT) && Avatar.Direction == 1)) || ((Avatar.NewPress(Input.RIGHT) && Avatar.Direction == -1)))
                     {
                         stopping = true;
                         bEnd_vX = 0;
@@ -203,7 +201,7 @@ namespace AvatarWrestling
         {
             if (stopping)
             {
-                Avatar.position.X = MathHelper.Clamp(Avatar.position.X, -250, 250);
+                Avatar.position.X = MathHelper.Clamp(Avatar.position.X, -Mockup.RINGSIZE_WALK, Mockup.RINGSIZE_WALK);
             }
             else if (bounceTimer <= 0)
             {

@@ -12,10 +12,10 @@ namespace AvatarWrestling
 		public Type stomp			= typeof(Stomp);
 		public Type bodyToss		= typeof(BodyToss);
 		public Type pickUp			= typeof(Pickup);
-		public Type regularThrow	= typeof(Throw_AtomicKnee);
-		public Type regularThrow1	= typeof(Throw_BodySlam);
-		public Type regularThrow2	= typeof(Throw_Suplex);
-		public Type regularThrow3	= typeof(Throw_PileDriver);
+		public Type towardThrow	= typeof(Throw_AtomicKnee);
+		public Type upThrow	= typeof(Throw_BodySlam);
+		public Type awayThrow	= typeof(Throw_Suplex);
+		public Type downThrow	= typeof(Throw_PileDriver);
 		public Type irishWhip		= typeof(Throw_IrishWhip);
 		public Type runPunch		= typeof(Clothesline);
 		public Type runKick			= typeof(RunningDropKick);

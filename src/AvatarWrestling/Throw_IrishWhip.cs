@@ -41,22 +41,22 @@ namespace AvatarWrestling
             }
             
             //                       the thrower      the thrown
-            Avatar ptw = avatars[0];
-            Avatar pt = avatars[1];
+            Avatar thrower = avatars[0];
+            Avatar thrown = avatars[1];
 
-            // when pt's animation ends
-            // start the running state on pt
-            if (pt.animation.ended)
+            // when thrown's animation ends
+            // start the running state on thrown
+            if (thrown.animation.ended)
             {
-                Running pt_run = new Running(pt, new Vector3(pt.Direction * Avatar.RUNSPEED, 0, 0));
+                Running run = new Running(thrown, new Vector3(thrown.Direction * Avatar.RUNSPEED, 0, 0));
 
-                pt_run.forcedBounces = 2;
+                run.forcedBounces = 2;
 
                 // mark who threw the avatar
-                pt_run.thrownBy = ptw.avatarNum;
+                run.thrownBy = thrower.avatarNum;
 
-                // change the state of ptw to just play the last animation
-                new PlayAnim(ptw, typeof(Normal));
+                // change the state of thrower to just play the last animation
+                new PlayAnim(thrower, typeof(Normal));
             }
         }
     }

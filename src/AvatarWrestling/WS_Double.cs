@@ -122,21 +122,21 @@ namespace AvatarWrestling
 
                     int posZ = (int)(a.position.Z - 32); 
                     
-                    Rectangle c = new Rectangle(a.CollisionRect.Left, posZ, a.CollisionRect.Width, 64);
+                    Rectangle ropeRec = new Rectangle(a.CollisionRect.Left, posZ, a.CollisionRect.Width, 64);
 
-                    Rectangle other = new Rectangle(-310, -310, 620, 620);
+                    Rectangle ringRec = new Rectangle(-Constants.RING_SIZE, -Constants.RING_SIZE, Constants.RING_SIZE * 2, Constants.RING_SIZE * 2);
 
-                    var intersection = Rectangle.Intersect(c, other);
+                    var overlap = Rectangle.Intersect(ropeRec, ringRec);
 
                     if (a.position.Y < Constants.ROPE_HEIGHT)
                     {
                         //not too high up
-                        if (intersection.Left < 0) diff.X = intersection.Width;
-                        if (intersection.Left > 0) diff.X = -intersection.Width;
+                        if (overlap.Left < 0) diff.X = overlap.Width;
+                        if (overlap.Left > 0) diff.X = -overlap.Width;
                     }
 
-                    if (a.CollisionRect.Left < -525) diff.X = a.CollisionRect.Left + 525;
-                    if (a.CollisionRect.Right > 525) diff.X = a.CollisionRect.Right - 525;
+                    if (a.CollisionRect.Left < -Mockup.OUT_FENCESIZE_COL) diff.X = a.CollisionRect.Left + Mockup.OUT_FENCESIZE_COL;
+                    if (a.CollisionRect.Right > Mockup.OUT_FENCESIZE_COL) diff.X = a.CollisionRect.Right - Mockup.OUT_FENCESIZE_COL;
                     if (diff.X != 0 && diff.Z != 0)
                     {
                         if (Math.Abs(diff.X) < Math.Abs(diff.Z))
@@ -155,10 +155,10 @@ namespace AvatarWrestling
                 foreach (Avatar a in avatars)  //NOT OUT OF RING
                 {
                     float backZ = a.position.Z - 32, frontZ = a.position.Z + 32;
-                    if (a.CollisionRect.Left < -265) { diff.X = a.CollisionRect.Left + 265; }
-                    if (a.CollisionRect.Right > 265) { diff.X = a.CollisionRect.Right - 265; }
-                    if (backZ < -265) { diff.Z = (backZ + 265); }
-                    if (frontZ > 265) { diff.Z = frontZ - 265; }
+                    if (a.CollisionRect.Left < -Mockup.RINGSIZE_COL) { diff.X = a.CollisionRect.Left + Mockup.RINGSIZE_COL; }
+                    if (a.CollisionRect.Right > Mockup.RINGSIZE_COL) { diff.X = a.CollisionRect.Right - Mockup.RINGSIZE_COL; }
+                    if (backZ < -Mockup.RINGSIZE_COL) { diff.Z = (backZ + Mockup.RINGSIZE_COL); }
+                    if (frontZ > Mockup.RINGSIZE_COL) { diff.Z = frontZ - Mockup.RINGSIZE_COL; }
                 }
             }
 

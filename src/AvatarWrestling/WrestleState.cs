@@ -367,10 +367,10 @@ namespace AvatarWrestling
                     64);
 
                 Rectangle ringRec = new Rectangle(
-                    -(int)Constants.RING_SIZE,
-                    -(int)Constants.RING_SIZE,
-                    (int)Constants.RING_SIZE * 2,
-                    (int)Constants.RING_SIZE * 2);
+                    -Constants.RING_SIZE,
+                    -Constants.RING_SIZE,
+                    Constants.RING_SIZE * 2,
+                    Constants.RING_SIZE * 2);
 
                 Rectangle overlap = Rectangle.Empty;
                 Rectangle.Intersect(ref ropeRec, ref ringRec, out overlap);
@@ -389,11 +389,11 @@ namespace AvatarWrestling
 
                 // The outer walls at ±525 override the rope push: a Left of -530 gives
                 // positionChange.X = -5, which moves the avatar 5 to the right.
-                if (Avatar.CollisionRect.Left < -525)
-                    positionChange.X = Avatar.CollisionRect.Left + 525;
+                if (Avatar.CollisionRect.Left < -Mockup.OUT_FENCESIZE_COL)
+                    positionChange.X = Avatar.CollisionRect.Left + Mockup.OUT_FENCESIZE_COL;
 
-                if (Avatar.CollisionRect.Right > 525)
-                    positionChange.X = Avatar.CollisionRect.Right - 525;
+                if (Avatar.CollisionRect.Right > Mockup.OUT_FENCESIZE_COL)
+                    positionChange.X = Avatar.CollisionRect.Right - Mockup.OUT_FENCESIZE_COL;
 
                 // A wall hit is reported only when the avatar was moving toward the wall it was
                 // pushed off: a Left of -530 with velocity.X of -100 gives sign -1 for both.
@@ -408,11 +408,11 @@ namespace AvatarWrestling
                 // every push reports a rope hit whatever the velocity.
                 if (top < Constants.ROPE_HEIGHT)
                 {
-                    if (Avatar.CollisionRect.Left < -265)
-                        positionChange.X = Avatar.CollisionRect.Left + 265;
+                    if (Avatar.CollisionRect.Left < -Mockup.RINGSIZE_COL)
+                        positionChange.X = Avatar.CollisionRect.Left + Mockup.RINGSIZE_COL;
 
-                    if (Avatar.CollisionRect.Right > 265)
-                        positionChange.X = Avatar.CollisionRect.Right - 265;
+                    if (Avatar.CollisionRect.Right > Mockup.RINGSIZE_COL)
+                        positionChange.X = Avatar.CollisionRect.Right - Mockup.RINGSIZE_COL;
 
                     if (positionChange.X != 0)
                     {
@@ -425,8 +425,8 @@ namespace AvatarWrestling
             // back in. When top equals ROPE_HEIGHT, outOfRing is left as it was.
             if (top > Constants.ROPE_HEIGHT)
             {
-                if (Avatar.velocity.X < 0 && Avatar.position.X < -325f ||
-                    Avatar.velocity.X > 0 && Avatar.position.X > 325f)
+                if (Avatar.velocity.X < 0 && Avatar.position.X < -Mockup.OUT_RINGSIZE_WALK_X ||
+                    Avatar.velocity.X > 0 && Avatar.position.X > Mockup.OUT_RINGSIZE_WALK_X)
                 {
                     // only POST players can choose to leave the ring, otherwise, bounce back in
                     if (!Game.canLeaveRing)
@@ -548,7 +548,7 @@ namespace AvatarWrestling
                     continue;
 
                 Vector3 diff = Mockup.Distance(A, B);
-                if (diff.Z > 32)
+                if (diff.Z > Mockup.Z_TOLERANCE)
                     continue;
 
                 Rectangle overlap = Rectangle.Intersect(A.HitArea, B.CollisionRect);
@@ -557,7 +557,7 @@ namespace AvatarWrestling
                 // Targets at or after CANNOT_BE_HIT in AnimationType order can only be stomped.
                 // They must be A's nearby down enemy, stompable and within 100 units, but their
                 // rectangles need not overlap.
-                if ((int)B.AnimationType >= (int)AnimationType.CANNOT_BE_HIT && Helpers.IsStomp(hitType))
+                if (B.AnimationType >= AnimationType.CANNOT_BE_HIT && Helpers.IsStomp(hitType))
                 {
                     if (B == A.nearby.downEnemy && B.stompable && diff.Length() < 100)
                     {
@@ -574,7 +574,7 @@ namespace AvatarWrestling
                 // rect. A throw only takes a target still before CANNOT_GRAPPLE and
                 // draws no spark; other hits put the spark at the overlap's centre, midway between
                 // the two in Z.
-                if ((int)B.AnimationType < (int)AnimationType.CANNOT_BE_HIT && Helpers.IsAttack(hitType))
+                if (B.AnimationType < AnimationType.CANNOT_BE_HIT && Helpers.IsAttack(hitType))
                 {
                     if (collides)
                     {
@@ -583,7 +583,7 @@ namespace AvatarWrestling
                         Attacking attack = A.state.attack;
                         if (attack != null && !attack.connected.Contains(B))
                         {
-                            if (attack.hitType != HitType.Throw || (int)B.AnimationType < (int)AnimationType.CANNOT_GRAPPLE)
+                            if (attack.hitType != HitType.Throw || B.AnimationType < AnimationType.CANNOT_GRAPPLE)
                             {
                                 if (!suppressSpark && attack.hitType != HitType.Throw)
                                 {

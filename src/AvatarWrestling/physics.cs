@@ -75,7 +75,7 @@ namespace AvatarWrestling
             if (victim != Avatar)
                 return;
             Fall fall = new Fall(victim);
-            fall.SetScaledVelocity(velocity/2.0f + Vector3.Right * (float)hurter.Direction * 50 + Vector3.Up*150);
+            fall.SetScaledVelocity(velocity/2.0f + Vector3.Right * hurter.Direction * 50 + Vector3.Up*150);
             fall.SetAnimation(AnimationType.Fall);
             fall.useStartPos = true; 
             fall.attacker = hurter;
@@ -194,7 +194,7 @@ namespace AvatarWrestling
             if(rollDirection!=0)
             {
                 rollTimer += Time.fixedDeltaTime;
-                Avatar.position += Vector3.UnitZ * (float)rollDirection * (float)rollDistance * Time.fixedDeltaTime;
+                Avatar.position += Vector3.UnitZ * rollDirection * rollDistance * Time.fixedDeltaTime;
                 if (Avatar.animation.ended)
                 {
                     new Normal(Avatar);
